@@ -637,7 +637,7 @@ namespace DALTEDOR
                 // ijj counts cameras with at least one PTZ property set to "yes".
                 addToLog("" + ijj.ToString() + " PTZ Cameras found");
 
-                ijj = 0;
+                ijj = 1;
                 IniFile iniFileCam = new IniFile("cameras.ini");
 
                 // cameras.ini is written only once, while its "OK" key is missing. From then on
@@ -651,7 +651,7 @@ namespace DALTEDOR
                     foreach (KeyValuePair<string, Item> tmpKeyValue in global.Instance.m_mCameraList)
                     {
 
-                        // Camera entries are numbered from 0 in the order of m_mCameraList, using
+                        // Camera entries are numbered from 1 in the order of m_mCameraList, using
                         // the same "<ObjectId>_<Name>" format that the reading loop splits on '_'.
                         iniFileCam.Write(ijj.ToString(), tmpKeyValue.Key.ToString() + "_" + tmpKeyValue.Value.Name, "Cameras");
 

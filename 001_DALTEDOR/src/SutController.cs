@@ -118,6 +118,10 @@ namespace DALTEDOR
         private TimerCallback m_fDemoTimerFunction = null;
         private int m_iSutDemoSecs = 30;
 
+        // addresses from sut.ini: window switch notice (keys 51/52), local ip lookup (matrix event)
+        private string m_sNotifyIp = "192.168.0.104";
+        private string m_sProbeIp = "8.8.8.8";
+
         private int m_iDemoSeconds = 0;
 
         private bool m_bDemoActive = true;
@@ -503,6 +507,18 @@ namespace DALTEDOR
             DALTEDOR.Global.global.Instance.DefinedCamera_right = iCamera_right;
             m_pIniSut.Write("Camera_Button_right", Convert.ToString(iCamera_right), "SUT");
 
+            // NotifyIp, ProbeIp
+
+            if (m_pIniSut.KeyExists("NotifyIp", "SUT"))
+                m_sNotifyIp = m_pIniSut.Read("NotifyIp", "SUT");
+            else
+                m_pIniSut.Write("NotifyIp", m_sNotifyIp, "SUT");
+
+            if (m_pIniSut.KeyExists("ProbeIp", "SUT"))
+                m_sProbeIp = m_pIniSut.Read("ProbeIp", "SUT");
+            else
+                m_pIniSut.Write("ProbeIp", m_sProbeIp, "SUT");
+
             if (m_pIniSut.KeyExists("Alarm_Reset_active", "SUT"))
                 DALTEDOR.Global.global.bAlarm_Reset_Enabled
                     = Convert.ToBoolean(m_pIniSut.Read("Alarm_Reset_active", "SUT"));
@@ -577,6 +593,7 @@ namespace DALTEDOR
             m_iDemoSeconds = m_iSutDemoSecs;
 
             m_fDemoTimerFunction = new TimerCallback(onDemoUpdateTimer);
+            m_pDemoTimer = new System.Threading.Timer(m_fDemoTimerFunction, new AutoResetEvent(false), 1000, 1000);
 
             ///////// do SUT RX checking every second
 
@@ -888,9 +905,9 @@ namespace DALTEDOR
 
                 } // if ( m_pLastCamera != m_pCurrentCamera ...
 
-                if (DALTEDOR.Global.global.Instance.m_mPtzList.ContainsKey(m_pLastCamera.FQID.ObjectId.ToString()))
+                if (DALTEDOR.Global.global.Instance.m_mPtzList.ContainsKey(pCurrentCamera.FQID.ObjectId.ToString()))
                 {
-                    if (DALTEDOR.Global.global.Instance.m_mPtzList[m_pLastCamera.FQID.ObjectId.ToString()])
+                    if (DALTEDOR.Global.global.Instance.m_mPtzList[pCurrentCamera.FQID.ObjectId.ToString()])
                     {
 
                         /// /only  if last camera was ptz ...
@@ -1048,14 +1065,14 @@ namespace DALTEDOR
             {
                 switchWindow(false);
                 byte[] sendBytes = Encoding.ASCII.GetBytes("SUT50OK");
-                m_pUdpListener.Send(sendBytes, sendBytes.Length, "192.168.0.104", 1234);
+                m_pUdpListener.Send(sendBytes, sendBytes.Length, m_sNotifyIp, 1234);
             }
 
             else if (iButton == 52)
             {
                 switchWindow(true);
                 byte[] sendBytes = Encoding.ASCII.GetBytes("SUT50DEF");
-                m_pUdpListener.Send(sendBytes, sendBytes.Length, "192.168.0.104", 1234);
+                m_pUdpListener.Send(sendBytes, sendBytes.Length, m_sNotifyIp, 1234);
             }
 
 
@@ -1706,7 +1723,7 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
             {
                 using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.IP))
                 {
-                    socket.Connect("8.8.8.8", 65530);
+                    socket.Connect(m_sProbeIp, 65530);
                     IPEndPoint endPoint = socket.LocalEndPoint as IPEndPoint;
                     DALTEDOR.Global.global.Instance.sIp = endPoint.Address.ToString();
                     socket.Close();

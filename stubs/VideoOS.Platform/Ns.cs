@@ -1,14 +1,5 @@
-namespace VideoOS.Platform.Messaging { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.Util { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.ConfigurationItems { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.UI { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.Admin { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.Data { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.Background { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.Proxy.Alarm { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.Proxy.AlarmClient { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.PTZ { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.Login { internal class NsPlaceholder { } }
-namespace VideoOS.Platform.Config { internal class NsPlaceholder { } }
-namespace VideoOS.ConfigurationAPI { internal class NsPlaceholder { } }
-namespace ConfigAPIClient { internal class NsPlaceholder { } }
+// Part of the VideoOS.Platform stand-in: SDK namespaces that the plug-ins import but take nothing from.
+namespace VideoOS.Platform.Util { internal class NamespacePlaceholder { } }
+namespace VideoOS.Platform.PTZ { internal class NamespacePlaceholder { } }
+namespace VideoOS.Platform.Login { internal class NamespacePlaceholder { } }
+namespace VideoOS.Platform.Config { internal class NamespacePlaceholder { } }

@@ -66,7 +66,7 @@ namespace DALTEDOR.Client
 
             // A dark camera number of 0 means clear the tile. camguid stays empty, so nothing more
             // happens after the empty item is inserted.
-            if ((global.iDark == 0))
+            if ((global.Instance.iDark == 0))
             {
 
                 
@@ -76,9 +76,9 @@ namespace DALTEDOR.Client
                 ClientControl.Instance.CallOnUiThread(delegate { viewLayout.InsertBuiltinViewItem(index, ViewAndLayoutItem.EmptyBuiltinId, dkproperties); });
                 
             }
-            else if (global.Instance.m_mGlobalCameraList.ContainsKey(global.iDark.ToString()))
+            else if (global.Instance.m_mGlobalCameraList.ContainsKey(global.Instance.iDark.ToString()))
             {
-                camguid = global.Instance.m_mGlobalCameraList[global.iDark.ToString()].FQID.ObjectId.ToString();
+                camguid = global.Instance.m_mGlobalCameraList[global.Instance.iDark.ToString()].FQID.ObjectId.ToString();
             }
             else
             {

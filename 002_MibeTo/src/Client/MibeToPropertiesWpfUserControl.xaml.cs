@@ -13,13 +13,13 @@ namespace MibeTo.Client
     /// </summary>
     public partial class MibeToPropertiesWpfUserControl : PropertiesWpfUserControl
     {
-        private MibeToViewItemManager _viewItemManager;
+        private MibeToalarmViewItemManager _viewItemManager;
 
         /// <summary>
         /// Create a MibeToPropertiesWpfUserControl
         /// </summary>
-        /// <param name="viewItemManager">MibeToViewItemManager that contains needed settings</param>
-        public MibeToPropertiesWpfUserControl(MibeToViewItemManager viewItemManager)
+        /// <param name="viewItemManager">MibeToalarmViewItemManager that contains needed settings</param>
+        public MibeToPropertiesWpfUserControl(MibeToalarmViewItemManager viewItemManager)
         {
             _viewItemManager = viewItemManager;
             InitializeComponent();

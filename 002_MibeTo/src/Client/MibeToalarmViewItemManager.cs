@@ -52,6 +52,16 @@ namespace MibeTo.Client
             return new MibeToalarmViewItemWpfUserControl(this);
         }
 
+        public override PropertiesWpfUserControl GeneratePropertiesWpfUserControl()
+        {
+            return new MibeToPropertiesWpfUserControl(this);
+        }
+
+        public List<Item> ConfigItems
+        {
+            get { return _config; }
+        }
+
         public Item SelectedCamera
         {
             get { return _selectedCamera; }

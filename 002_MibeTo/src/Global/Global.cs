@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Diagnostics;
-using VideoOS.Platform; using MibeTo.Common;
+using VideoOS.Platform;
 using VideoOS.Platform.Messaging;
 using System.Windows;
 using VideoOS.Platform.ConfigurationItems;
