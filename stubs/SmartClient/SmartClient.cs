@@ -12,6 +12,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using VideoOS.Platform;
 using VideoOS.Platform.Admin;
@@ -35,12 +36,12 @@ namespace SmartClient
 
         private readonly Panel sidePanels = new Panel { Dock = DockStyle.Left, Width = 340, AutoScroll = true };
         private readonly Panel view = new Panel { Dock = DockStyle.Fill };
-        private readonly TreeView tree = new TreeView { Dock = DockStyle.Right, Width = 320 };
+        private readonly TreeView tree = new TreeView { Dock = DockStyle.Right, Width = 380 };
         private readonly TreeNode windowsNode = new TreeNode("Windows");
         private readonly TreeNode pluginsNode = new TreeNode("Plug-ins");
         private readonly ListBox log = new ListBox { Dock = DockStyle.Bottom, Height = 200, HorizontalScrollbar = true };
         private Item shown, lastSelected;
-        private bool refreshPending;
+        private int refreshPending;
 
         public MainForm()
         {
@@ -142,13 +143,8 @@ namespace SmartClient
         /// <summary>Coalesces the many changes of one action into one refresh on the UI thread.</summary>
         private void ScheduleRefresh()
         {
-            lock (log)
-            {
-                if (refreshPending)
-                    return;
-                refreshPending = true;
-            }
-            BeginInvoke(new Action(() => { lock (log) refreshPending = false; RefreshAll(); }));
+            if (Interlocked.Exchange(ref refreshPending, 1) == 0)
+                BeginInvoke(new Action(() => { refreshPending = 0; RefreshAll(); }));
         }
 
         private static string Prop(Item item, string key)

@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using DALTEDOR;
+using MibeTo;
+using VideoOS.Platform;
+using VideoOS.Platform.Background;
+using Xunit;
+
+namespace PluginTests
+{
+    /// <summary>
+    /// Starts both plug-ins once for all tests, as the host does, on the sample site. The first start
+    /// runs on empty config folders (its files are kept for the start tests); the plug-ins are then
+    /// closed, the SUT and logic server switched on through the plug-ins' own ini entries, and started
+    /// again. sut.ini is seeded from tests/sut.ini when that file exists.
+    /// </summary>
+    public class PluginHost : IDisposable
+    {
+        public static readonly string Build = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string DaltedorDir = Path.Combine(Build, "MIPPlugins", "DALTEDOR");
+        public static readonly string MibeToDir = Path.Combine(Build, "MIPPlugins", "MibeTo");
+
+        public readonly string FirstDaltedorIni, FirstMibeToIni, FirstCamerasIni, FirstPresetsIni;
+        public DALTEDORDefinition Daltedor;
+        public MibeToDefinition MibeTo;
+
+        public PluginHost()
+        {
+            foreach (string dir in new[] { DaltedorDir, MibeToDir })
+                foreach (string sub in new[] { "config", "logs" })
+                    if (Directory.Exists(Path.Combine(dir, sub)))
+                        Directory.Delete(Path.Combine(dir, sub), true);
+            Site.Load(Path.Combine(Build, "site.xml"));
+
+            var daltedor = new DALTEDORDefinition();
+            daltedor.Init();
+            var mibeTo = new MibeToDefinition();
+            mibeTo.Init();
+            FirstDaltedorIni = Config(DaltedorDir, "daltedor.ini");
+            FirstMibeToIni = Config(MibeToDir, "daltedor.ini");
+            FirstCamerasIni = Config(DaltedorDir, "cameras.ini");
+            FirstPresetsIni = Config(DaltedorDir, "presets.ini");
+            daltedor.writeDaltedorIniEntry("SUT", "Enabled", "True");
+            daltedor.writeDaltedorIniEntry("LogicServer", "Enabled", "True");
+            mibeTo.writeDaltedorIniEntry("LogicServer", "Enabled", "True");
+            daltedor.Close();
+            mibeTo.Close();
+            daltedor.shutdown();
+            mibeTo.shutdown();
+
+            // LogFile archives the previous log under a name with the second it starts in; a second
+            // start within the same second cannot archive and leaves its writer stuck.
+            System.Threading.Thread.Sleep(1100);
+            string sut = Path.Combine(Build, "..", "tests", "sut.ini");
+            if (File.Exists(sut))
+                File.Copy(sut, Path.Combine(DaltedorDir, "config", "sut.ini"), true);
+            Daltedor = new DALTEDORDefinition();
+            Daltedor.Init();
+            MibeTo = new MibeToDefinition();
+            MibeTo.Init();
+            foreach (BackgroundPlugin background in Daltedor.BackgroundPlugins)
+                background.Init();
+            foreach (BackgroundPlugin background in MibeTo.BackgroundPlugins)
+                background.Init();
+        }
+
+        public static string Config(string pluginDir, string file)
+        {
+            return File.ReadAllText(Path.Combine(pluginDir, "config", file));
+        }
+
+        public void Dispose()
+        {
+            foreach (BackgroundPlugin background in Daltedor.BackgroundPlugins)
+                background.Close();
+            foreach (BackgroundPlugin background in MibeTo.BackgroundPlugins)
+                background.Close();
+            Daltedor.Close();
+            MibeTo.Close();
+        }
+    }
+
+    [CollectionDefinition("Plugins")]
+    public class PluginsCollection : ICollectionFixture<PluginHost> { }
+}

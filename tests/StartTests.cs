@@ -1,0 +1,58 @@
+using System.IO;
+using System.Linq;
+using VideoOS.Platform.Background;
+using Xunit;
+
+namespace PluginTests
+{
+    [Collection("Plugins")]
+    public class StartTests
+    {
+        private readonly PluginHost host;
+        public StartTests(PluginHost host) { this.host = host; }
+
+        [Fact]
+        public void DaltedorInitWritesDefaultsLogsAndTheSiteCameraOrder()
+        {
+            Assert.Contains("[Logging]\nEnabled=True\nSizeMB=99\nFileCount=9", host.FirstDaltedorIni.Replace("\r", ""));
+            Assert.Contains("[AlarmView]\nEnabled=True", host.FirstDaltedorIni.Replace("\r", ""));
+            Assert.Contains("[LogicServer]\nEnabled=False", host.FirstDaltedorIni.Replace("\r", ""));
+            Assert.Contains("[SUT]\nEnabled=False", host.FirstDaltedorIni.Replace("\r", ""));
+            foreach (string log in new[] { "sdcplugin.log", "sdcglobal.log", "sdcerrors.log" })
+                Assert.True(File.Exists(Path.Combine(PluginHost.DaltedorDir, "logs", log)), log);
+
+            // cameras.ini numbers the site's cameras from 1 in their order; presets.ini lists the presets per position
+            string[] cameras = host.FirstCamerasIni.Replace("\r", "").Split('\n');
+            Assert.Equal(new[] { "[Cameras]", "OK=true", "1=00000000-0000-0000-0000-000000000101_Einfahrt", "2=00000000-0000-0000-0000-000000000102_Parkplatz",
+                "3=00000000-0000-0000-0000-000000000103_Halle", "4=00000000-0000-0000-0000-000000000104_Lager" }, cameras.Take(6));
+            Assert.Contains("[Kamera1]\n1=Tor_00000000-0000-0000-0000-000000000101_1\n2=Schranke_00000000-0000-0000-0000-000000000101_2", host.FirstPresetsIni.Replace("\r", ""));
+            Assert.Equal("Einfahrt", DALTEDOR.Global.global.Instance.m_mGlobalCameraList["1"].Name);
+            Assert.True(DALTEDOR.Global.global.Instance.m_mPtzList["00000000-0000-0000-0000-000000000102"]);
+            Assert.False(DALTEDOR.Global.global.Instance.m_mPtzList["00000000-0000-0000-0000-000000000103"]);
+        }
+
+        [Fact]
+        public void DaltedorInitOffersItsPlugins()
+        {
+            Assert.Single(host.Daltedor.ItemNodes);
+            Assert.Single(host.Daltedor.ViewLayouts);
+            Assert.Single(host.Daltedor.ViewItemToolbarPlugins);
+            Assert.IsType<DALTEDOR.Background.DALTEDORBackgroundPlugin>(host.Daltedor.BackgroundPlugins.Single());
+            Assert.IsType<DALTEDOR.SutSidePanelPlugin>(host.Daltedor.SidePanelPlugins.First());
+            Assert.NotNull(host.Daltedor.m_pLsTcpServer);
+            Assert.NotNull(host.Daltedor.m_pSutController);
+        }
+
+        [Fact]
+        public void MibeToInitWritesItsDefaultsAndOffersItsPlugins()
+        {
+            string ini = host.FirstMibeToIni.Replace("\r", "");
+            Assert.Contains("[Logging]\nEnabled=True\nSizeMB=99\nFileCount=9", ini);
+            Assert.Contains("[AlarmView]\nEnabled=True\nFollows=True\nGeometry=50,50,600,400\nViews=4\nPreDuration=5\nPostDuration=5\n[LogicServer]\nEnabled=True", ini);
+            Assert.True(File.Exists(Path.Combine(PluginHost.MibeToDir, "logs", "daltedor.log")));
+            Assert.Single(host.MibeTo.ItemNodes);
+            Assert.IsType<MibeTo.Client.MibeToalarmViewItemPlugin>(host.MibeTo.ViewItemPlugins.Single());
+            Assert.IsType<MibeTo.Background.MibeToBackgroundPlugin>(host.MibeTo.BackgroundPlugins.Single());
+        }
+    }
+}
