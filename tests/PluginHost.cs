@@ -9,10 +9,10 @@ using Xunit;
 namespace PluginTests
 {
     /// <summary>
-    /// Starts both plug-ins once for all tests, as the host does, on the sample site. The first start
-    /// runs on empty config folders (its files are kept for the start tests); the plug-ins are then
-    /// closed, the SUT and logic server switched on through the plug-ins' own ini entries, and started
-    /// again. sut.ini is seeded from tests/sut.ini when that file exists.
+    /// Starts both plug-ins once for all tests, as the host does, on the sample site, on empty config
+    /// folders (their files are kept for the start tests). DALTEDOR is then closed, its SUT and logic
+    /// server switched on through its own ini entries, and started again (MibeTo's logic server is on by
+    /// default). sut.ini is seeded from tests/sut.ini when that file exists.
     /// </summary>
     public class PluginHost : IDisposable
     {
@@ -34,19 +34,16 @@ namespace PluginTests
 
             var daltedor = new DALTEDORDefinition();
             daltedor.Init();
-            var mibeTo = new MibeToDefinition();
-            mibeTo.Init();
+            MibeTo = new MibeToDefinition();
+            MibeTo.Init();
             FirstDaltedorIni = Config(DaltedorDir, "daltedor.ini");
             FirstMibeToIni = Config(MibeToDir, "daltedor.ini");
             FirstCamerasIni = Config(DaltedorDir, "cameras.ini");
             FirstPresetsIni = Config(DaltedorDir, "presets.ini");
             daltedor.writeDaltedorIniEntry("SUT", "Enabled", "True");
             daltedor.writeDaltedorIniEntry("LogicServer", "Enabled", "True");
-            mibeTo.writeDaltedorIniEntry("LogicServer", "Enabled", "True");
             daltedor.Close();
-            mibeTo.Close();
             daltedor.shutdown();
-            mibeTo.shutdown();
 
             // LogFile archives the previous log under a name with the second it starts in; a second
             // start within the same second cannot archive and leaves its writer stuck.
@@ -56,8 +53,6 @@ namespace PluginTests
                 File.Copy(sut, Path.Combine(DaltedorDir, "config", "sut.ini"), true);
             Daltedor = new DALTEDORDefinition();
             Daltedor.Init();
-            MibeTo = new MibeToDefinition();
-            MibeTo.Init();
             foreach (BackgroundPlugin background in Daltedor.BackgroundPlugins)
                 background.Init();
             foreach (BackgroundPlugin background in MibeTo.BackgroundPlugins)
@@ -77,6 +72,9 @@ namespace PluginTests
                 background.Close();
             Daltedor.Close();
             MibeTo.Close();
+            // closes the log files before the finalizers run, which would close them after their streams
+            Daltedor.shutdown();
+            MibeTo.shutdown();
         }
     }
 

@@ -39,6 +39,9 @@ namespace PluginTests
             Assert.Single(host.Daltedor.ViewItemToolbarPlugins);
             Assert.IsType<DALTEDOR.Background.DALTEDORBackgroundPlugin>(host.Daltedor.BackgroundPlugins.Single());
             Assert.IsType<DALTEDOR.SutSidePanelPlugin>(host.Daltedor.SidePanelPlugins.First());
+            Assert.IsType<DALTEDOR.Client.DALTEDORSidePanelPlugin>(host.Daltedor.SidePanelPlugins.Skip(1).Single());
+            Assert.IsType<DALTEDOR.Client.DALTEDORViewItemPlugin>(host.Daltedor.ViewItemPlugins.Single());
+            Assert.IsType<DALTEDOR.Client.DALTEDORSettingsPanelPlugin>(host.Daltedor.SettingsPanelPlugins.Single());
             Assert.NotNull(host.Daltedor.m_pLsTcpServer);
             Assert.NotNull(host.Daltedor.m_pSutController);
         }

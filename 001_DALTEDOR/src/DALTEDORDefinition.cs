@@ -489,8 +489,8 @@ namespace DALTEDOR
             // Load...
             if (EnvironmentManager.Instance.EnvironmentType == EnvironmentType.Normal)
             {
-                // Only one side panel is added: SUT takes precedence, and the logic server panel
-                // is used only when SUT is off.
+                // Only one of the SUT and LS side panels is added: SUT takes precedence, and the
+                // logic server panel is used only when SUT is off.
                 if (global.bSutEnabled)
                 {
                     _sidePanelPlugins.Add(new SutSidePanelPlugin());
@@ -500,7 +500,9 @@ namespace DALTEDOR
                 {
                     _sidePanelPlugins.Add(new LsSidePanelPlugin());
                 }
-
+                _sidePanelPlugins.Add(new DALTEDORSidePanelPlugin());
+                _viewItemPlugin.Add(new DALTEDORViewItemPlugin());
+                _settingsPanelPlugins.Add(new DALTEDORSettingsPanelPlugin());
 
                 _backgroundPlugins.Add(new DALTEDOR.Background.DALTEDORBackgroundPlugin());
                 _viewItemToolbarPlugins.Add(new DALTEDORViewItemToolbarPlugin());

@@ -2,7 +2,8 @@
 // Reads a site file (stubs/VideoOS.Platform/Site.cs), loads MIPPlugins/<name>/<name>.dll beside the exe,
 // creates and initialises each PluginDefinition and the plug-ins it offers, and shows in a plain WinForms
 // window: left the side panels (WinForms ones shown, WPF ones by name), in the middle the shown window's
-// view as tiles (click = select the tile; right-click or "..." = the toolbar plug-ins' buttons), right
+// view as tiles (click = select the tile; right-click or "..." = the toolbar plug-ins' buttons and the
+// plug-ins' view items to put in the tile; a plug-in's view item shows its properties), right
 // every window with its view, items and state (click = show its view) and the plug-ins, below the message
 // log (also written to the log file). Closes the plug-ins on exit.
 // Run: cd build && MONO_IOMAP=all mono SmartClient.exe [site file (site.xml)] [message log (messages.log)]
@@ -202,9 +203,12 @@ namespace SmartClient
             {
                 int index = i;
                 Rectangle r = rects[i];
+                // A plug-in's view item shows its properties under its name.
+                bool plugin = viewItemPlugins.Any(p => p.Id.ToString() == Prop(tiles[i], "ViewItemId"));
                 var tile = new Button
                 {
-                    Text = tiles[i].Name,
+                    Text = tiles[i].Name + (plugin ? "\n" + string.Join("\n", tiles[i].Properties.Select(p => p.Key + " = " + p.Value)) : ""),
+                    TextAlign = plugin ? ContentAlignment.TopLeft : ContentAlignment.MiddleCenter,
                     Bounds = new Rectangle(r.X * view.Width / width, r.Y * view.Height / height, r.Width * view.Width / width - 4, r.Height * view.Height / height - 4),
                     BackColor = window == Host.SelectedWindow && index == Host.SelectedIndex ? Color.Gold : Color.Gainsboro,
                     ContextMenuStrip = Toolbar(tiles[i], window),
@@ -220,7 +224,7 @@ namespace SmartClient
             }
         }
 
-        /// <summary>The buttons of the toolbar plug-ins placed on this kind of view item, as a menu.</summary>
+        /// <summary>The buttons of the toolbar plug-ins placed on this kind of view item, and the plug-ins' view items to put in the tile (as in setup), as a menu.</summary>
         private ContextMenuStrip Toolbar(Item tile, Item window)
         {
             var menu = new ContextMenuStrip();
@@ -236,6 +240,8 @@ namespace SmartClient
                 toolbarInstances.Add(instance);
                 menu.Items.Add(instance.Title, instance.Icon, (s, e) => instance.Activate()).ToolTipText = instance.Tooltip;
             }
+            foreach (ViewItemPlugin plugin in viewItemPlugins)
+                menu.Items.Add("View item: " + plugin.Name, plugin.Icon, (s, e) => ((ViewAndLayoutItem)tile.Parent).InsertViewItemPlugin(int.Parse(Prop(tile, "Index")), plugin, null));
             return menu.Items.Count > 0 ? menu : null;
         }
 

@@ -68,6 +68,8 @@ namespace VideoOS.Platform
                 text += " " + s.MoveCommand + " " + s.LayoutIndex;
             else if (message.Data is PlaybackCommandData p)
                 text += " " + p.Command + " " + p.DateTime.ToString("yyyy-MM-dd HH:mm:ss");
+            else if (message.Data is List<FQID> l)
+                text += " " + string.Join(",", l.Select(f => Host.NameOf("", f)));
             else if (message.Data != null)
                 text += " " + message.Data;
             return text + Host.NameOf(" -> ", destination);

@@ -59,7 +59,8 @@ namespace VideoOS.Platform
                 }
                 return view;
             }
-            var item = new Item(fqid, e.GetAttribute("name"));
+            // Folders can change while running (e.g. a camera added to the site).
+            Item item = e.Name == "folder" ? new ConfigItem(fqid, e.GetAttribute("name")) : new Item(fqid, e.GetAttribute("name"));
             if (e.Name == "window")
                 foreach (string a in new[] { "x:Location.X", "y:Location.Y", "width:Size.Width", "height:Size.Height" })
                     item.Properties[a.Split(':')[1]] = e.GetAttribute(a.Split(':')[0]);

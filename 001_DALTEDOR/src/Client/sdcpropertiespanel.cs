@@ -73,7 +73,9 @@ namespace DALTEDOR.Client
         /// </summary>
         private void comboBoxID_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            _viewItemManager.SomeId = ((ComboBoxNode)comboBoxID.SelectedItem).Item.FQID.ObjectId;
+            // Items.Clear in FillContent also raises SelectionChanged, with nothing selected.
+            if (comboBoxID.SelectedItem != null)
+                _viewItemManager.SomeId = ((ComboBoxNode)comboBoxID.SelectedItem).Item.FQID.ObjectId;
         }
     }
 
