@@ -69,6 +69,7 @@ namespace VideoOS.Platform.ConfigurationItems
         public string Name { get; set; }
         public string Id { get; set; }
         public ServerId ServerId { get; set; }
+        public override string ToString() { return Name; }
     }
 
     public class UserDefinedEventFolder

@@ -207,7 +207,7 @@ namespace VideoOS.Platform
                         window.Properties["State"] = data.MultiWindowCommand == "MinimizeWindow" ? "Minimized" : "Normal";
                     break;
                 case "CloseSelectedWindow":
-                    Item closing = window ?? SelectedWindow;
+                    Item closing = data.Window != null ? window : SelectedWindow;
                     if (closing != null && closing.Properties.ContainsKey("Floating"))
                     {
                         lock (Configuration.Instance.Roots) Configuration.Instance.Roots.Remove(closing);

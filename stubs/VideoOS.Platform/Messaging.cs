@@ -85,7 +85,7 @@ namespace VideoOS.Platform.Messaging
         public double Speed { get; set; }
     }
 
-    public enum Mode { ClientLive = 1, ClientPlayback = 2, ClientSetup = 3 }
+    public enum Mode { ClientSetup = 1, ClientLive = 2, ClientPlayback = 3 }
 
     public class PTZMoveStartCommandData2
     {
