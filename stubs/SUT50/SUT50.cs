@@ -3,7 +3,7 @@
 // licence port 9000 and sends to the plug-in's SUT listening port (sut.ini [SUT] ListeningPort, argument 1,
 // default 7000) on 127.0.0.1.
 // Standard input: "key 17" = press and release of key code 17 (decimal): 0x81 0x11, then 0x81 0x00;
-//                 "raw 81 3B" = these bytes (hex) as one datagram, e.g. "raw C1 5B" joystick, "raw 81 00" release.
+//                 "raw 81 3B" = these bytes (hex) as one datagram, e.g. "raw C1 5B" joystick move, "raw C1 00" joystick release.
 // Sends "?" every 5 s as keep-alive (the plug-in restarts its listener after 10 s without datagrams).
 // Prints every display text it receives; answers "(CF:?)" with a made-up MAC at bytes 44-49 (never a valid key).
 // Run: mono build/SUT50.exe [port]
