@@ -47,7 +47,7 @@ namespace PluginTests
                 client.Connect("127.0.0.1", int.Parse(Regex.Match(ini, @"ListeningPort=(\d+)").Groups[1].Value));
                 var reader = new StreamReader(client.GetStream(), Encoding.UTF8);
                 new Thread(() => { try { for (string line; (line = reader.ReadLine()) != null;) lines.Add(line); } catch (Exception) { } }) { IsBackground = true }.Start();
-                Assert.True(Poll(() => daltedor.send2Ls("hello") && Next(l => l == "hello", 100) != null), "gateway connected");
+                Assert.True(PluginHost.Until(() => daltedor.send2Ls("hello") && Next(l => l == "hello", 100) != null), "gateway connected");
             }
 
             public void Send(string line) { SendRaw(line + "\r\n"); }
@@ -63,13 +63,6 @@ namespace PluginTests
             }
 
             public void Dispose() { client.Close(); }
-        }
-
-        private static bool Poll(Func<bool> done)
-        {
-            for (DateTime end = DateTime.Now.AddSeconds(3); !done(); Thread.Sleep(20))
-                if (DateTime.Now > end) return false;
-            return true;
         }
 
         private static Item Window(string name) { return Host.Windows.FirstOrDefault(w => w.Name == name); }
@@ -102,13 +95,13 @@ namespace PluginTests
                 Thread.Sleep(100);
                 gateway.SendRaw("0;600\r\n");
                 Assert.Equal("M^^Cam%201^0^0^0^0", gateway.Next(l => l.StartsWith("M^^")));
-                Assert.True(Poll(() => Window("Cam 1") != null));
+                Assert.True(PluginHost.Until(() => Window("Cam 1") != null));
                 Item window = Window("Cam 1");
                 Assert.Equal("100,50,800,600", Place(window));
                 Assert.Equal(4, Tiles(window).Count);
 
                 gateway.Send("V^Cam%201;3x3");
-                Assert.True(Poll(() => Tiles(window).Count == 9 && window.Name == "Cam 1"));
+                Assert.True(PluginHost.Until(() => Tiles(window).Count == 9 && window.Name == "Cam 1"));
             }
         }
 
@@ -119,13 +112,13 @@ namespace PluginTests
             {
                 gateway.Send("V^Kameras;alarm;0;10;20;640;480");
                 gateway.Send("A^" + Einfahrt + "," + Parkplatz);
-                Assert.True(Poll(() => Window("[2x2] Kameras") != null));
+                Assert.True(PluginHost.Until(() => Window("[2x2] Kameras") != null));
                 Item window = Window("[2x2] Kameras");
                 Assert.Equal(new[] { Einfahrt, Parkplatz, "", "" }, Tiles(window).Select(t => t.Properties["CurrentCameraId"]));
                 Assert.Equal("10,20,640,480", Place(window));
 
                 gateway.Send("X");
-                Assert.True(Poll(() => State(window) == "Minimized"));
+                Assert.True(PluginHost.Until(() => State(window) == "Minimized"));
                 Assert.Equal(new[] { "" }, Tiles(window).Select(t => t.Properties["CurrentCameraId"]));
             }
         }
@@ -143,7 +136,7 @@ namespace PluginTests
                     gateway.Send("V^Suche;recherche;0;0;0;1600;1200");
                     gateway.Send("Q^" + Parkplatz + "^2024-05-06T09:30:00^1^10^30");
                     string[] names = { "Voralarm", "Alarmbild", "Nachalarm", "Livebild" };
-                    Assert.True(Poll(() => names.All(n => Window(n) != null)));
+                    Assert.True(PluginHost.Until(() => names.All(n => Window(n) != null)));
                     Assert.All(names, n => Assert.Equal(Parkplatz, Tiles(Window(n)).Single().Properties["CurrentCameraId"]));
                     Assert.Equal("800,600,800,600", Place(Window("Livebild")));
                     List<string> log = Log().Skip(start).ToList();
@@ -152,7 +145,7 @@ namespace PluginTests
                     Assert.Contains(log, l => l.Contains("PlaybackCommand PlayStop 2024-05-06 09:30:00"));
 
                     gateway.Send("X");
-                    Assert.True(Poll(() => names.All(n => State(Window(n)) == "Minimized")));
+                    Assert.True(PluginHost.Until(() => names.All(n => State(Window(n)) == "Minimized")));
                 }
             }
             finally
@@ -169,7 +162,7 @@ namespace PluginTests
                 // the first Recherche view gives MibeTo the alarm viewer's geometry
                 gateway.Send("V^((Recherche));Recherche;0;200;100;900;700");
                 gateway.Send("R^00000000-0000-0000-0000-000000000502^00000000-0000-0000-0000-000000000999^1");
-                Assert.True(Poll(() => Window(Viewer) != null && Tiles(Window(Viewer)).All(t => t.Properties.ContainsKey("Stop"))));
+                Assert.True(PluginHost.Until(() => Window(Viewer) != null && Tiles(Window(Viewer)).All(t => t.Properties.ContainsKey("Stop"))));
                 Assert.Equal("200,100,900,700", Place(Window(Viewer)));
                 List<Item> tiles = Tiles(Window(Viewer));
                 Assert.Equal(new[] { "Header", "Live", "Alarmbild", "VorAlarm(Loop)", "NachAlarm(Loop)", "Footer" }, tiles.Select(t => t.Properties["Caption"]));
@@ -179,7 +172,7 @@ namespace PluginTests
                 Assert.Equal(time.AddSeconds(30).ToString(), tiles[0].Properties["Stop"]);
 
                 gateway.Send("X");
-                Assert.True(Poll(() => Window(Viewer) == null));
+                Assert.True(PluginHost.Until(() => Window(Viewer) == null));
             }
         }
 
@@ -203,7 +196,7 @@ namespace PluginTests
                 Assert.Equal("22082", panel.Controls.OfType<TextBox>().Single().Text);
                 Assert.All(panel.Controls.OfType<CheckBox>(), c => Assert.True(c.Checked, c.Name));
                 gateway.Send("V^Panel;1x1;0;30;40;320;240");
-                Assert.True(Poll(() => Window("Panel") != null));
+                Assert.True(PluginHost.Until(() => Window("Panel") != null));
                 // the operator answers both message boxes with their first button (Yes, then OK)
                 answer.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) box.DialogResult = DialogResult.Yes; };
                 answer.Start();

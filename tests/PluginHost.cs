@@ -59,6 +59,15 @@ namespace PluginTests
                 background.Init();
         }
 
+        /// <summary>Waits until the condition holds, at most ms milliseconds.</summary>
+        public static bool Until(Func<bool> condition, int ms = 4000)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds(ms); !condition(); System.Threading.Thread.Sleep(20))
+                if (DateTime.Now > end)
+                    return false;
+            return true;
+        }
+
         public static string Config(string pluginDir, string file)
         {
             return File.ReadAllText(Path.Combine(pluginDir, "config", file));

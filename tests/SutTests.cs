@@ -50,7 +50,7 @@ namespace PluginTests
             })) { IsBackground = true }.Start();
             // the plug-in restarts its listener after 10 s without datagrams: wait out a restart, keep it alive
             keepAlive = new System.Threading.Timer(_ => { try { Send(7000, (byte)'?'); } catch (ObjectDisposedException) { } }, null, 0, 1000);
-            Assert.True(Until(() => !sut.m_bSUT_RX_Timeout_aktiv && !global.Instance.m_bListeneriszu && sut.m_iSUT_RX_Timer == 1, 6000));
+            Assert.True(PluginHost.Until(() => !sut.m_bSUT_RX_Timeout_aktiv && !global.Instance.m_bListeneriszu && sut.m_iSUT_RX_Timer == 1, 6000));
             Host.SelectTile(main, 1);
         }
 
@@ -85,18 +85,6 @@ namespace PluginTests
             }
         }
 
-        private static bool Until(Func<bool> condition, int ms = 4000)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(ms);
-            while (!condition())
-            {
-                if (DateTime.Now > end)
-                    return false;
-                Thread.Sleep(20);
-            }
-            return true;
-        }
-
         private static int LogCount { get { return LogSince(0).Length; } }
 
         private static string[] LogSince(int from) { lock (EnvironmentManager.Instance.MessageLog) return EnvironmentManager.Instance.MessageLog.Skip(from).ToArray(); }
@@ -104,10 +92,10 @@ namespace PluginTests
         /// <summary>The parts appear in this order, each in a later line of the message log.</summary>
         private static bool Logged(int from, params string[] parts)
         {
-            return Until(() => LogSince(from).Aggregate(0, (i, line) => i < parts.Length && line.Contains(parts[i]) ? i + 1 : i) == parts.Length);
+            return PluginHost.Until(() => LogSince(from).Aggregate(0, (i, line) => i < parts.Length && line.Contains(parts[i]) ? i + 1 : i) == parts.Length);
         }
 
-        private bool Shown(string text) { return Until(() => { lock (texts) return texts.Contains(text); }); }
+        private bool Shown(string text) { return PluginHost.Until(() => { lock (texts) return texts.Contains(text); }); }
 
         [Fact]
         public void CameraKeySwitchesTheSelectedTileAndEventKeyTriggersTheEvent()
@@ -133,7 +121,7 @@ namespace PluginTests
             finally
             {
                 Keys(7000, KN);
-                Assert.True(Until(() => !sut.m_bNumBlock));
+                Assert.True(PluginHost.Until(() => !sut.m_bNumBlock));
             }
         }
 
@@ -141,13 +129,13 @@ namespace PluginTests
         public void JoystickMovesPtzCamerasWithScaledSpeedsAndStops()
         {
             Keys(7000, K2);
-            Assert.True(Until(() => global.Instance.m_pCurrentCamera?.Name == "Halle"));
+            Assert.True(PluginHost.Until(() => global.Instance.m_pCurrentCamera?.Name == "Halle"));
             Send(7000, 0xC1, 0x5B);
             Assert.True(Shown("Keine PTZ Kamera"));
             Send(7000, 0xC1, 0x00);
 
             Keys(7000, K1);
-            Assert.True(Until(() => global.Instance.m_pCurrentCamera?.Name == "Parkplatz"));
+            Assert.True(PluginHost.Until(() => global.Instance.m_pCurrentCamera?.Name == "Parkplatz"));
             int log = LogCount;
             // variable speed up-right, pan level 5 (capped at MaxSpeed 4) and tilt level 3 of 7
             Send(7000, 0xC1, 0x5B);
@@ -165,10 +153,10 @@ namespace PluginTests
             try
             {
                 Keys(7000, K29);
-                Assert.True(Until(() => alarms.Get(oldest).State == 11));
+                Assert.True(PluginHost.Until(() => alarms.Get(oldest).State == 11));
                 Assert.Equal(1, alarms.Get(newest).State);
                 Keys(7000, K28);
-                Assert.True(Until(() => alarms.Get(newest).State == 11));
+                Assert.True(PluginHost.Until(() => alarms.Get(newest).State == 11));
             }
             finally
             {
@@ -180,7 +168,7 @@ namespace PluginTests
         [Fact]
         public void MacAnswerWithoutMatchingKeyLeavesTheLicenceOff()
         {
-            Assert.True(Until(() => global.Instance.MacAddress == "02:53:55:54:35:30", 12000));
+            Assert.True(PluginHost.Until(() => global.Instance.MacAddress == "02:53:55:54:35:30", 12000));
             Assert.False(sut.LicOk);
             Assert.True(sut.LastLicOk < DateTime.Now.AddMinutes(-59));
         }
@@ -212,7 +200,7 @@ namespace PluginTests
                 GC.SuppressFinalize(demo);
                 // its stopped listener flags a listener restart, which the first controller carries out
                 Thread.Sleep(200);
-                Assert.True(Until(() => !sut.m_bSUT_RX_Timeout_aktiv && !global.Instance.m_bListeneriszu, 6000));
+                Assert.True(PluginHost.Until(() => !sut.m_bSUT_RX_Timeout_aktiv && !global.Instance.m_bListeneriszu, 6000));
             }
         }
 
