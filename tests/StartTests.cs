@@ -34,8 +34,9 @@ namespace PluginTests
         [Fact]
         public void DaltedorInitOffersItsPlugins()
         {
-            Assert.Single(host.Daltedor.ItemNodes);
-            Assert.Single(host.Daltedor.ViewLayouts);
+            Assert.IsType<DALTEDOR.Admin.DALTEDORItemManager>(host.Daltedor.ItemNodes.Single().ItemManager);
+            Assert.IsType<DALTEDOR.HelpPage>(host.Daltedor.GenerateUserControl());
+            Assert.IsType<DALTEDOR.DALTEDORViewLayout>(host.Daltedor.ViewLayouts.Single());
             Assert.Single(host.Daltedor.ViewItemToolbarPlugins);
             Assert.IsType<DALTEDOR.Background.DALTEDORBackgroundPlugin>(host.Daltedor.BackgroundPlugins.Single());
             Assert.IsType<DALTEDOR.SutSidePanelPlugin>(host.Daltedor.SidePanelPlugins.First());
