@@ -910,7 +910,7 @@ namespace DALTEDOR
                     if (DALTEDOR.Global.global.Instance.m_mPtzList[pCurrentCamera.FQID.ObjectId.ToString()])
                     {
 
-                        /// /only  if last camera was ptz ...
+                        /// /only  if current camera is ptz ...
 
                         bCamFound = true;
                         m_bPtz = true;
