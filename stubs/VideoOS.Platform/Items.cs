@@ -24,7 +24,6 @@ namespace VideoOS.Platform
         public static readonly Guid View = new Guid("4c9b4d4c-1b2e-4a4c-9e0d-7d7f5c3e0a06");
         public static readonly Guid ViewItemInstance = new Guid("4c9b4d4c-1b2e-4a4c-9e0d-7d7f5c3e0a07");
         public static readonly Guid Server = new Guid("4c9b4d4c-1b2e-4a4c-9e0d-7d7f5c3e0a08");
-        public static readonly Guid Alarm = new Guid("4c9b4d4c-1b2e-4a4c-9e0d-7d7f5c3e0a09");
 
         public static Guid FromName(string name)
         {

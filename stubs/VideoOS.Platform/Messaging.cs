@@ -42,8 +42,6 @@ namespace VideoOS.Platform.Messaging
         }
         public static class Server
         {
-            public const string NewEventIndication = "Server.NewEventIndication";
-            public const string NewAlarmIndication = "Server.NewAlarmIndication";
             public const string ConfigurationChangedIndication = "Server.ConfigurationChangedIndication";
         }
     }
