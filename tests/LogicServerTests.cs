@@ -187,6 +187,30 @@ namespace PluginTests
         }
 
         [Fact]
+        public void ShownWorkspaceChangeOpensTheAlarmViewerThroughBothPlugins()
+        {
+            bool alarmView = global.Instance.AlarmViewEnabled;
+            try
+            {
+                int start = Log().Count;
+                EnvironmentManager.Instance.SendMessage(new Message(MessageId.SmartClient.ShownWorkSpaceChangedIndication));
+                Assert.Null(Window(Viewer));
+                // with data, MibeTo sends itself an empty alarm, and so does DALTEDOR while its alarm view is on
+                foreach (bool daltedor in new[] { false, true })
+                {
+                    global.Instance.AlarmViewEnabled = daltedor;
+                    EnvironmentManager.Instance.SendMessage(new Message(MessageId.SmartClient.ShownWorkSpaceChangedIndication, ClientControl.PlaybackBuildInWorkSpaceId));
+                    Assert.NotNull(Window(Viewer));
+                    Assert.Equal(daltedor ? 3 : 1, Log().Skip(start).Count(l => l.Contains("TransmitMessage: DaltedorLSalarmViewerMessage Alarm")));
+                }
+            }
+            finally
+            {
+                global.Instance.AlarmViewEnabled = alarmView;
+            }
+        }
+
+        [Fact]
         public void SidePanelButtonSendsTheFloatingWindowPositions()
         {
             using (var gateway = new Gateway(host.Daltedor))

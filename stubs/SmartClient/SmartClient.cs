@@ -4,8 +4,9 @@
 // window: left the side panels (WinForms ones shown, WPF ones by name), in the middle the shown window's
 // view as tiles (click = select the tile; right-click or "..." = the toolbar plug-ins' buttons and the
 // plug-ins' view items to put in the tile; a plug-in's view item shows its properties), right
-// every window with its view, items and state (click = show its view) and the plug-ins, below the message
-// log (also written to the log file). Closes the plug-ins on exit.
+// the workspace switch (click Live or Playback = show it), every window with its view, items and state
+// (click = show its view) and the plug-ins (click an item node = its admin page), below the message log
+// (also written to the log file). Closes the plug-ins on exit.
 // Run: cd build && MONO_IOMAP=all mono SmartClient.exe [site file (site.xml)] [message log (messages.log)]
 using System;
 using System.Collections.Generic;
@@ -38,6 +39,7 @@ namespace SmartClient
         private readonly Panel sidePanels = new Panel { Dock = DockStyle.Left, Width = 340, AutoScroll = true };
         private readonly Panel view = new Panel { Dock = DockStyle.Fill };
         private readonly TreeView tree = new TreeView { Dock = DockStyle.Right, Width = 380 };
+        private readonly TreeNode workSpacesNode = new TreeNode("Workspace");
         private readonly TreeNode windowsNode = new TreeNode("Windows");
         private readonly TreeNode pluginsNode = new TreeNode("Plug-ins");
         private readonly ListBox log = new ListBox { Dock = DockStyle.Bottom, Height = 200, HorizontalScrollbar = true };
@@ -49,8 +51,16 @@ namespace SmartClient
             Text = "Host stand-in: " + VideoOS.Platform.Site.SiteItem.Name;
             Size = new Size(1280, 1000);
             Controls.AddRange(new Control[] { view, tree, sidePanels, log });
-            tree.Nodes.AddRange(new[] { windowsNode, pluginsNode });
-            tree.NodeMouseClick += (s, e) => { if (e.Node.Tag is Item window) { shown = window; ScheduleRefresh(); } };
+            tree.Nodes.AddRange(new[] { workSpacesNode, windowsNode, pluginsNode });
+            workSpacesNode.Nodes.Add("Live", "Live").Tag = ClientControl.LiveBuildInWorkSpaceId;
+            workSpacesNode.Nodes.Add("Playback", "Playback").Tag = ClientControl.PlaybackBuildInWorkSpaceId;
+            workSpacesNode.Expand();
+            tree.NodeMouseClick += (s, e) =>
+            {
+                if (e.Node.Tag is Item window) { shown = window; ScheduleRefresh(); }
+                else if (e.Node.Tag is Guid workSpace && workSpace != Host.ShownWorkSpace) Host.ShowWorkSpace(workSpace);
+                else if (e.Node.Tag is ItemNode itemNode) ShowAdminPage(itemNode);
+            };
             ClientControl.UiControl = this;
         }
 
@@ -127,8 +137,20 @@ namespace SmartClient
             {
                 init(part);
                 all.Add(part);
-                node.Nodes.Add(what + ": " + name(part));
+                node.Nodes.Add(what + ": " + name(part)).Tag = part;
             }
+        }
+
+        /// <summary>An item node's page: the definition's user control, as the administration client shows it.</summary>
+        private void ShowAdminPage(ItemNode itemNode)
+        {
+            UserControl page = definitions.First(d => d.ItemNodes.Contains(itemNode)).GenerateUserControl();
+            if (page == null)
+                return;
+            page.Dock = DockStyle.Fill;
+            var form = new Form { Text = itemNode.Name, Size = new Size(Math.Max(page.Width, 400) + 20, Math.Max(page.Height, 300) + 40) };
+            form.Controls.Add(page);
+            form.Show(this);
         }
 
         private void Logged(string line)
@@ -163,6 +185,8 @@ namespace SmartClient
                 shown = Host.SelectedWindow ?? windows.FirstOrDefault();
 
             tree.BeginUpdate();
+            foreach (TreeNode node in workSpacesNode.Nodes)
+                node.Text = node.Name + ((Guid)node.Tag == Host.ShownWorkSpace ? " (shown)" : "");
             windowsNode.Nodes.Clear();
             foreach (Item window in windows)
             {

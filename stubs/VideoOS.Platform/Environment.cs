@@ -118,12 +118,13 @@ namespace VideoOS.Platform
 
     /// <summary>
     /// The host client's own behaviour behind the messages: floating windows, the selected window and
-    /// tile. Public members are for the host stand-in program and tests.
+    /// tile, the shown workspace. Public members are for the host stand-in program and tests.
     /// </summary>
     public static class Host
     {
         public static Item SelectedWindow { get; set; }
         public static int SelectedIndex { get; private set; } = -1;
+        public static Guid ShownWorkSpace { get; private set; } = ClientControl.LiveBuildInWorkSpaceId;
         public static event Action Changed;
 
         public static List<Item> Windows { get { return Configuration.Instance.GetItemsByKind(Kind.Window); } }
@@ -133,6 +134,15 @@ namespace VideoOS.Platform
             if (fqid == null) return "";
             Item item = Configuration.Instance.GetItem(fqid);
             return prefix + (item != null ? "'" + item.Name + "'" : fqid.ObjectId.ToString());
+        }
+
+        /// <summary>Shows a built-in workspace (ClientControl's ids) and tells the plug-ins, with it as the data.</summary>
+        public static void ShowWorkSpace(Guid workSpaceId)
+        {
+            ShownWorkSpace = workSpaceId;
+            EnvironmentManager.Instance.Log("Host", "shows workspace " + (workSpaceId == ClientControl.PlaybackBuildInWorkSpaceId ? "Playback" : "Live"));
+            EnvironmentManager.Instance.SendMessage(new Message(MessageId.SmartClient.ShownWorkSpaceChangedIndication, workSpaceId));
+            Changed?.Invoke();
         }
 
         /// <summary>Selects a tile of a window as a user's click does, and tells the plug-ins.</summary>
@@ -160,6 +170,12 @@ namespace VideoOS.Platform
             else if (message.MessageId == "SmartClient.SetSelectedViewItemCommand" && message.Data is SetSelectedViewItemData select)
             {
                 SelectTile(SelectedWindow ?? Windows.FirstOrDefault(), select.LayoutIndex);
+                return result;
+            }
+            else if (message.MessageId == MessageId.SmartClient.ReloadConfigurationCommand)
+            {
+                // The client reloads its configuration (the site's items are current) and tells the plug-ins.
+                EnvironmentManager.Instance.SendMessage(new Message(MessageId.Server.ConfigurationChangedIndication));
                 return result;
             }
             Changed?.Invoke();
