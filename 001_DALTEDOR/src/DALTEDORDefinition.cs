@@ -254,9 +254,10 @@ namespace DALTEDOR
 
                 if (global.Instance.bLsEnabled)
                 {
-                    // iLsPort is still 0 at this point because nothing reads it from the INI
-                    // before here. So whenever the logic server is enabled, ListeningPort is
-                    // written as 22082, and Init reads that value back.
+                    // A configured ListeningPort is kept; a missing or invalid one is written as
+                    // 22082, and Init reads that value back.
+                    if (m_pIniDaltedor.KeyExists("ListeningPort", "LogicServer"))
+                        Int32.TryParse(m_pIniDaltedor.Read("ListeningPort", "LogicServer"), out iLsPort);
                     if (iLsPort < 1)
                         iLsPort = 22082;
 
@@ -436,7 +437,7 @@ namespace DALTEDOR
                 global.Instance.bLsSetSelectedViewItem = bool.Parse( m_pIniDaltedor.Read("SetSelectedViewItem", "LogicServer") );
 
             if (m_pIniDaltedor.KeyExists("ListeningPort", "LogicServer"))
-                ls_port = Int16.Parse(m_pIniDaltedor.Read("ListeningPort", "LogicServer"));
+                ls_port = Int32.Parse(m_pIniDaltedor.Read("ListeningPort", "LogicServer"));
 
             // The TCP server is created only when the logic server is enabled and the port read
             // back is positive. Otherwise m_pLsTcpServer stays null, and send2Ls and the selection
@@ -861,6 +862,13 @@ namespace DALTEDOR
                     global.Instance.MessageComm = null;
                 }
                 m_dRegisteredCommunicationFilters.Clear();
+                // Init adds them again
+                _itemNodes.Clear();
+                _sidePanelPlugins.Clear();
+                _viewItemPlugin.Clear();
+                _settingsPanelPlugins.Clear();
+                _backgroundPlugins.Clear();
+                _viewItemToolbarPlugins.Clear();
 
                 // Both servers are stopped after the message receivers are gone, so no selection
                 // handler can call into them during the stop.
@@ -1476,7 +1484,7 @@ namespace DALTEDOR
                         {
 
                             if (child.HasChildren != HasChildren.No)
-                                CheckChildren(child);
+                                CheckChildren(child, kindGuid, dic, false);
                         }
 
                     }

@@ -495,6 +495,7 @@ namespace DALTEDOR
             global.Instance.m_sCurrentCamera = "";
             global.Instance.m_pCurrentCamera = null;
             m_bShutdown = true;
+            VideoOS.Platform.ClientControl.Instance.NewImageViewerControlEvent -= NewImageViewerControlEvent;
         }
     }
 #pragma warning restore CA1416

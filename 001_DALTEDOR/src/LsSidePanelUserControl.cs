@@ -33,8 +33,8 @@ namespace DALTEDOR
                     if (m_pIniLs.KeyExists("Enabled", "LogicServer"))
                     {
                         // Convert.ToBoolean accepts only "True" or "False", ignoring case. Any
-                        // other text throws, and the catch below then skips every setting not yet
-                        // read.
+                        // other text throws, and the catch below logs it and skips every setting
+                        // not yet read.
                         Boolean bEnabled = Convert.ToBoolean(m_pIniLs.Read("Enabled", "LogicServer"));
                         if (bEnabled)
                         {
@@ -69,6 +69,7 @@ namespace DALTEDOR
             }
             catch (Exception e)
             {
+                global.Instance.addToErrorLog("LsSidePanelUserControl: " + e.Message);
             }
         }
     

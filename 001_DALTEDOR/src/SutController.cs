@@ -530,7 +530,7 @@ namespace DALTEDOR
             if (m_pIniSut != null)
             {
                 if (m_pIniSut.KeyExists("ListeningPort", "SUT"))
-                    iListeningPort = Int16.Parse(m_pIniSut.Read("ListeningPort", "SUT"));
+                    iListeningPort = Int32.Parse(m_pIniSut.Read("ListeningPort", "SUT"));
 
                 if (iListeningPort < 1) iListeningPort = 7000;
 
@@ -671,6 +671,7 @@ namespace DALTEDOR
 
             if (m_pSutServer != null) m_pSutServer.shutdown();
             if (m_pLicServer != null) m_pLicServer.shutdown();
+            m_pUdpListener.Close();
 
 
 
@@ -1348,7 +1349,7 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
                         // Verweise auf presets ...
                         else if (sButtonType.ToUpper() == "P")
                         {
-                            if (DALTEDOR.Global.global.Instance.m_mPosList.Count > 0)
+                            if (DALTEDOR.Global.global.Instance.m_mPosList.ContainsKey(sButtonId))
                             {
                                 {
                                     Item pEvent = DALTEDOR.Global.global.Instance.m_mPosList[sButtonId];
@@ -1779,7 +1780,8 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
 
 
                     {
-                        FQID fqid = new FQID(myitem.ServerId, System.Guid.Empty, System.Guid.Parse(myitem.Id), FolderType.No, Kind.TriggerEvent);
+                        // not listed yet: found among the events after the configuration reload
+                        FQID fqid = myitem == null ? null : new FQID(myitem.ServerId, System.Guid.Empty, System.Guid.Parse(myitem.Id), FolderType.No, Kind.TriggerEvent);
 
                         if (fqid != null)
                         {
@@ -2110,7 +2112,7 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
 
                 if (SutIp == "127.0.0.1") return;
 
-                if (sSutDisplay.Length > 16) sSutDisplay = sSutDisplay.Substring(0, 15);
+                if (sSutDisplay.Length > 16) sSutDisplay = sSutDisplay.Substring(0, 16);
 
                 if (m_sLastSendDisplay == sSutDisplay)
                 {

@@ -53,7 +53,8 @@ namespace DALTEDOR
         {
             try
             {
-                m_ThreadUdp.Abort();
+                // the listener thread itself (on the close flag) ends its loop after the socket closed
+                if ( m_ThreadUdp != Thread.CurrentThread ) m_ThreadUdp.Abort();
                 if(m_pUdpListener != null)
                 {
                     m_pUdpListener.Close();
@@ -163,7 +164,7 @@ namespace DALTEDOR
         }
         public void send(byte[] dgram, int bytes, string hostname, int port)
         {
-            if ( hostname != "") m_pUdpListener.Send(dgram, bytes, hostname, port);
+            if ( hostname != "" && m_pUdpListener != null ) m_pUdpListener.Send(dgram, bytes, hostname, port);
         }
     }
 }

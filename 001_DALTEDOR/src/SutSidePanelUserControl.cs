@@ -296,6 +296,7 @@ namespace DALTEDOR
         {
             DALTEDOR.source.SUT.SutSidePanelUserControlAsk frmDialog = new DALTEDOR.source.SUT.SutSidePanelUserControlAsk(this);
             DialogResult result2 = frmDialog.ShowDialog();
+            frmDialog.Dispose();
 
             if (m_iSelect == 0) button2clear(sender, e);
             else if (m_iSelect == 1) button4camera(sender, e);
@@ -439,6 +440,7 @@ namespace DALTEDOR
                         // Ini-File
                         if (m_pIniSut != null) m_pIniSut.Write(Convert.ToString(iButtonNumber), "E_" + pickedItem.FQID.ObjectId.ToString() + "_" + pickedItem.Name, "Buttons");
                     }
+                    picker.Dispose();
                 }
             }
             catch (Exception ex)
@@ -477,6 +479,7 @@ namespace DALTEDOR
                         // Ini-File
                         if (m_pIniSut != null) m_pIniSut.Write(Convert.ToString(iButtonNumber), "K_" + pickedItem.FQID.ObjectId.ToString() + "_" + pickedItem.Name, "Buttons");
                     }
+                    picker.Dispose();
                 }
             }
             catch (Exception ex)
@@ -522,6 +525,7 @@ namespace DALTEDOR
                         // Ini-File
                         if (m_pIniSut != null) m_pIniSut.Write(Convert.ToString(iButtonNumber), "P_" + pickedItem.FQID.ObjectId.ToString() + "_" + pickedItem.Name + "_" + pickedItem.FQID.ParentId.ToString(), "Buttons");
                     }
+                    picker.Dispose();
                 }
             }
             catch (Exception ex)

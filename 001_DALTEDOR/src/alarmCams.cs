@@ -173,7 +173,7 @@ namespace DALTEDOR
                 if (saCameraIdList.SequenceEqual(m_saCameraIdListActual))
                     bSameCameraIdAsPreviously = true;
                 else
-                    m_saCameraIdListActual = saCameraIdList;
+                    m_saCameraIdListActual = (string[])saCameraIdList.Clone(); // closeWindow clears it
 
                 bool bSameWindowAsPreviously = false;
                 if (m_rectWindow == viewRect)

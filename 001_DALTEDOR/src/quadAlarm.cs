@@ -231,8 +231,8 @@ namespace DALTEDOR
                     multiWindowCommandData = new MultiWindowCommandData { };
 
                     List<Item> windowItems = Configuration.Instance.GetItemsByKind(Kind.Window);
-                    // This window is the target only of the first tile's command; each tile then
-                    // overwrites Window with its own window.
+                    // This window is the target only of the first tile's open command; each tile then
+                    // overwrites Window with its own window, and a tile restores its own.
                     multiWindowCommandData.Window = GetFirstOfKind(windowItems, Kind.Window);
                     multiWindowCommandData.PlaybackSupportedInFloatingWindow = true;
 
@@ -255,7 +255,10 @@ namespace DALTEDOR
                         }
 
                         if (bKonfig)
+                        {
+                            multiWindowCommandData.Window = m_aFQIDs[i];
                             multiWindowCommandData.MultiWindowCommand = "RestoreWindow";
+                        }
                         else
                         {
                             multiWindowCommandData.X = m_aViews[i].Location.X;

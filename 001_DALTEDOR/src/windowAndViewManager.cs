@@ -259,6 +259,10 @@ namespace DALTEDOR
         {
             try
             {
+                // Before the first Recherche view gave the alarm viewer its place, the id is kept
+                // for addAlarmViewWindow to replay.
+                if (!Global.global.Instance.bAlarmViewGeometrySet)
+                    m_sLastAlarmId = sAlarmId;
                 buildAlarmViewWindow(sAlarmId);
             }
             catch (Exception exc)
@@ -386,9 +390,9 @@ namespace DALTEDOR
                 {
                     Global.global.Instance.s_recherche_tx = data[0];
 
-                    // The geometry is taken from the first Recherche command only: data[3..6] hold
-                    // X, Y, W, H. It is written as "X,Y,W,H", for example "100,50,640,480".
-                    if (!Global.global.Instance.bAlarmViewGeometrySet)
+                    // The geometry is taken from the first Recherche command that has it: data[3..6]
+                    // hold X, Y, W, H. It is written as "X,Y,W,H", for example "100,50,640,480".
+                    if (!Global.global.Instance.bAlarmViewGeometrySet && data.Count() > 6)
                     {
                         int AlarmviewX = Convert.ToInt32(data[3]);
                         int AlarmviewY = Convert.ToInt32(data[4]);
@@ -632,10 +636,11 @@ namespace DALTEDOR
                             }
                         }
                         // The Windows screen index is used directly in the configured screen list,
-                        // so both lists are taken to be in the same order.
+                        // so both lists are taken to be in the same order. A monitor beyond that
+                        // list, or no overlap at all, falls back to the first screen below.
                         if (iScreen_maxi > -1)
                             iWindow = iScreen_maxi;  // Set the proper screen by order, matching by Area
-                        if (iWindow > 0)
+                        if (iWindow > 0 && iWindow <= items.Count())
                             ScreenItemSelected = items[iWindow - 1];
                     }
                     // #2 update end

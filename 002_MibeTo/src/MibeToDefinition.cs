@@ -313,6 +313,10 @@ namespace MibeTo
                     Global.global.Instance.MessageComm = null;
                 }
                 m_dObj.Clear();
+                // Init adds them again
+                _itemNodes.Clear();
+                _viewItemPlugin.Clear();
+                _backgroundPlugins.Clear();
 				
                 System.Diagnostics.Trace.WriteLine("MibeToDefinition::shutdown() called.");
             }

@@ -174,6 +174,7 @@ namespace MibeTo
             }
             if (bFQIDfloatingWindow)
             {
+                commandData.Window = m_FQIDwindowActual;
                 commandData.MultiWindowCommand = "RestoreWindow";
                 this.SendMessageOnUiThread(new VideoOS.Platform.Messaging.Message("SmartClient.MultiWindowCommand", commandData));
             }
@@ -338,9 +339,9 @@ namespace MibeTo
                 string sEventTimestampN = dtEventTimestamp.ToString();
                 string sStopTimestamp = dtStopTimestamp.ToString();
 
-                // The plugin instances are created once, sized by the cell count at that time, and
-                // reused for every later alarm.
-                if ( m_arMibeToalarmViewItemPlugins == null)
+                // The plugin instances are created once per cell count and reused for every later
+                // alarm.
+                if ( m_arMibeToalarmViewItemPlugins == null || m_arMibeToalarmViewItemPlugins.Length != noOfViewItems)
                 {
                     m_arMibeToalarmViewItemPlugins = new Client.MibeToalarmViewItemPlugin[noOfViewItems];
                     for (int i = 0; i < noOfViewItems; i++)

@@ -208,10 +208,11 @@ namespace MibeTo
             string kName = "((AlarmView))";
             // Ensures the default "((AlarmView))" entry exists before building.
             if (m_dAlarmViewViews.Count == 0) addAlarmViewWindow(kName, Global.global.Instance.AlarmViewRect); 
+            if (!m_mWindowsRects.ContainsKey(kName)) setWindowRect(kName, Global.global.Instance.AlarmViewRect);
             foreach (string saName in m_dAlarmViewViews.Keys)
             {
                 // Every registered view is built with the rectangle stored under kName, not under
-                // its own name. m_mWindowsRects must therefore hold kName.
+                // its own name; kName holds the configured alarm view rectangle unless set.
                 m_dAlarmViewViews[saName].buildWindow(m_mWindowsRects[kName], "Alarm-Ansicht mit Sequenzen", 5, 5);
             }
         }
@@ -222,6 +223,7 @@ namespace MibeTo
             Trace.WriteLine(">>>>>>>>>>>> clearAlarmViewWindow() " + Thread.CurrentThread.ManagedThreadId);
             string kName = "((AlarmView))";
             if (m_dAlarmViewViews.Count == 0) addAlarmViewWindow(kName, Global.global.Instance.AlarmViewRect); 
+            if (!m_mWindowsRects.ContainsKey(kName)) setWindowRect(kName, Global.global.Instance.AlarmViewRect);
                 foreach (string saName in m_dAlarmViewViews.Keys)
                     m_dAlarmViewViews[saName].clearWindow(m_mWindowsRects[kName], "Alarm-Ansicht mit Sequenzen", 5, 5);
         }
@@ -261,6 +263,7 @@ namespace MibeTo
             if (m_dAlarmViewViews.Count == 0) m_saLastAlarmCameraIds = new string[0]; 
             else
             {
+                if (!m_mWindowsRects.ContainsKey(kName)) setWindowRect(kName, Global.global.Instance.AlarmViewRect);
                 foreach (string saName in m_dAlarmViewViews.Keys)
                     m_dAlarmViewViews[saName].closeWindow(new string[0], m_mWindowsRects[kName], ""); 
             }

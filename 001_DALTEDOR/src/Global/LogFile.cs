@@ -71,7 +71,9 @@ namespace DALTEDOR.Global
         public void shutdown()
         {
             m_bShutdown = true;
-            m_pWriteToLogThread.Abort();
+            // The writer drains the queue and ends on its own; it may be the caller itself.
+            if (m_pWriteToLogThread != null && m_pWriteToLogThread != Thread.CurrentThread)
+                m_pWriteToLogThread.Join();
 
             m_bShutdown = true;
             closeLog();
@@ -109,11 +111,11 @@ namespace DALTEDOR.Global
             {
                 closeLog();
                 clearLogFiles(m_sFilePath, m_sFileName, m_iLogFileCount);
-                openLog();
             }
             catch (Exception)
             {
             }
+            openLog();
 
             while (!m_bShutdown)
             {
@@ -125,31 +127,39 @@ namespace DALTEDOR.Global
 
                     checkLogRotate();
 
-                    // Lets the global close flag end the writer from inside its own loop.
+                    // Lets the global close flag end the writer from inside its own loop; the log is
+                    // closed there and the loop ends.
                     if (global.b_background_close)
                         shutdown();
 
                     // The queue is shared with addToLog, so it is drained under the mutex. Taking
                     // from the front keeps the order in which lines were queued.
+                    // A line leaves the queue only once it is written.
                     m_pQueueMutex.WaitOne();
-                    if (m_lQueue.Count > 0)
+                    try
                     {
-                        while (m_lQueue.Count > 0)
+                        if (m_lQueue.Count > 0)
                         {
-                            string s = m_lQueue[0]; m_lQueue.RemoveAt(0);
-                            m_pStreamWriter.WriteLine(s);
-                            Trace.WriteLine(s);
+                            while (m_lQueue.Count > 0)
+                            {
+                                string s = m_lQueue[0];
+                                m_pStreamWriter.WriteLine(s); m_lQueue.RemoveAt(0);
+                                Trace.WriteLine(s);
 
+                            }
+                            m_pStreamWriter.Flush();
                         }
-                        m_pStreamWriter.Flush();
                     }
-                    m_pQueueMutex.ReleaseMutex();
+                    finally
+                    {
+                        m_pQueueMutex.ReleaseMutex();
+                    }
                     if (m_bShutdown) return;
 
                 }
                 catch (ThreadAbortException)
                 {
-                    // shutdown aborts this thread. Resetting the abort lets it return quietly.
+                    // Resetting an abort lets the thread return quietly.
                     System.Threading.Thread.ResetAbort();
                     return;
                 }
@@ -161,6 +171,8 @@ namespace DALTEDOR.Global
 
         public void addToLog(string msg)
         {
+            // without a writer thread nothing would ever take the line
+            if (m_pWriteToLogThread == null) return;
             try
             {
                 // The timestamp is taken when the line is queued, not when the thread writes it.
@@ -177,15 +189,14 @@ namespace DALTEDOR.Global
         }
 
         /// <summary>
-        /// Rotates once the file exceeds sizeMB megabytes; 100 means 104,857,600 bytes. sizeMB must
-        /// stay below 2048, or the int product overflows.
+        /// Rotates once the file exceeds sizeMB megabytes; 100 means 104,857,600 bytes.
         /// </summary>
         public void checkLogRotate()
         {
             if (File.Exists(m_sFilePathName))
             {
                 FileInfo fi = new FileInfo(m_sFilePathName);
-                if (fi.Length > (m_iLogFileSizeMB * 1024 * 1024))
+                if (fi.Length > ((long)m_iLogFileSizeMB * 1024 * 1024))
                 {
                     closeLog();
                     clearLogFiles(m_sFilePath, m_sFileName, m_iLogFileCount);
@@ -196,7 +207,8 @@ namespace DALTEDOR.Global
 
         public void closeLog()
         {
-            m_pStreamWriter.Close();
+            if (m_pStreamWriter != null)
+                m_pStreamWriter.Close();
         }
 
         /// <summary>
@@ -223,7 +235,7 @@ namespace DALTEDOR.Global
             Array.Sort(dirs);
             if ((iLogFileCount - 1) < dirs.Length)
             {
-                for (int i = 0; i <= (dirs.Length - iLogFileCount); i++)
+                for (int i = 0; i <= (dirs.Length - Math.Max(iLogFileCount, 1)); i++)
                 {
                     string sorg = dirs[i];
                     File.Delete(sorg);

@@ -34,7 +34,7 @@ namespace MibeTo.Global
             this.m_iLogFileSizeMB = sizeMB;
 
             // Names of four characters or fewer leave the object without a writer or thread;
-            // queued lines are then never written.
+            // addToLog then takes no lines.
             if (filename.Length > 4)
             {
                 // The ".log" suffix is appended when missing; clearLogFiles relies on it by
@@ -72,11 +72,11 @@ namespace MibeTo.Global
         /// </summary>
         public void shutdown()
         {
-            // The flag is set before the abort so the loop will not run again if the abort is
-            // reset.
+            // The flag ends the write thread's loop after it has drained the queue; the thread
+            // may be the caller itself.
             m_bShutdown = true;
-            if (m_pWriteToLogThread != null)
-                m_pWriteToLogThread.Abort();
+            if (m_pWriteToLogThread != null && m_pWriteToLogThread != Thread.CurrentThread)
+                m_pWriteToLogThread.Join();
             m_bShutdown = true;
             closeLog();
         }
@@ -116,38 +116,43 @@ namespace MibeTo.Global
                 // into history at startup, giving each run a fresh log.
                 closeLog();
                 clearLogFiles(this.m_sFilePath, this.m_sFileName, m_iLogFileCount);
-                openLog();
             }
             catch (Exception)
             {
             }
+            openLog();
             while (!m_bShutdown)
             {
                 try
                 {
                     Thread.Sleep(5);
                     checkLogRotate();
-                    // Shutting down from this thread aborts the thread itself, which ends up in
-                    // the ThreadAbortException handler below.
+                    // Shutting down from this thread closes the log, and the loop ends.
                     if (@global.b_background_close)
                         shutdown();
                     // The whole queue is drained and flushed while the mutex is held, so lines
                     // added meanwhile wait for the next loop.
                     m_pQueueMutex.WaitOne();
-                    if (m_lQueue.Count > 0)
+                    try
                     {
-                        while (m_lQueue.Count > 0)
+                        if (m_lQueue.Count > 0)
                         {
-                            // Lines are taken from the front so they are written in the order they
-                            // were queued.
-                            string sLine = m_lQueue[0];
-                            m_lQueue.RemoveAt(0);
-                            m_pStreamWriter.WriteLine(sLine);
-                            Trace.WriteLine(sLine);
+                            while (m_lQueue.Count > 0)
+                            {
+                                // Lines are taken from the front so they are written in the order
+                                // they were queued, each once it is written.
+                                string sLine = m_lQueue[0];
+                                m_pStreamWriter.WriteLine(sLine);
+                                m_lQueue.RemoveAt(0);
+                                Trace.WriteLine(sLine);
+                            }
+                            m_pStreamWriter.Flush();
                         }
-                        m_pStreamWriter.Flush();
                     }
-                    m_pQueueMutex.ReleaseMutex();
+                    finally
+                    {
+                        m_pQueueMutex.ReleaseMutex();
+                    }
                     if (m_bShutdown)
                         return;
                 }
@@ -169,6 +174,8 @@ namespace MibeTo.Global
         /// <param name="msg"> the string</param>
         public void addToLog(string msg)
         {
+            if (m_pWriteToLogThread == null)
+                return;
             try
             {
                 string sDate = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
@@ -192,9 +199,7 @@ namespace MibeTo.Global
             if (System.IO.File.Exists(this.m_sFilePathName))
             {
                 System.IO.FileInfo fi = new System.IO.FileInfo(this.m_sFilePathName);
-                // The product is computed in int, so sizes of 2048 MB or more overflow before the
-                // comparison.
-                if (fi.Length > (this.m_iLogFileSizeMB * 1024 * 1024))
+                if (fi.Length > ((long)this.m_iLogFileSizeMB * 1024 * 1024))
                 {
                     closeLog();
                     clearLogFiles(this.m_sFilePath, this.m_sFileName, this.m_iLogFileCount);
@@ -239,8 +244,8 @@ namespace MibeTo.Global
             {
                 // Deletes the oldest entries so that, with the move below, count history files
                 // remain; e.g. count 10 with 12 found deletes indices 0 to 2, leaving 9 plus the
-                // new one.
-                for (int i = 0; i <= (files.Length - iLogFileCount); i++)
+                // new one. Count 0 deletes them all.
+                for (int i = 0; i <= (files.Length - Math.Max(iLogFileCount, 1)); i++)
                 {
                     string sFile = files[i];
                     System.IO.File.Delete(sFile);
