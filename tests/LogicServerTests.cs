@@ -43,8 +43,8 @@ namespace PluginTests
 
             public Gateway(DALTEDORDefinition daltedor)
             {
-                string ini = PluginHost.Config(PluginHost.DaltedorDir, "daltedor.ini");
-                client.Connect("127.0.0.1", int.Parse(Regex.Match(ini, @"ListeningPort=(\d+)").Groups[1].Value));
+                // the port set in daltedor.ini before the start
+                client.Connect("127.0.0.1", PluginHost.LsPort);
                 var reader = new StreamReader(client.GetStream(), Encoding.UTF8);
                 new Thread(() => { try { for (string line; (line = reader.ReadLine()) != null;) lines.Add(line); } catch (Exception) { } }) { IsBackground = true }.Start();
                 Assert.True(PluginHost.Until(() => daltedor.send2Ls("hello") && Next(l => l == "hello", 100) != null), "gateway connected");
@@ -102,6 +102,10 @@ namespace PluginTests
 
                 gateway.Send("V^Cam%201;3x3");
                 Assert.True(PluginHost.Until(() => Tiles(window).Count == 9 && window.Name == "Cam 1"));
+
+                // screen 9 picks the monitor that the place overlaps most; with none, the first screen
+                gateway.Send("V^Fern;1x1;9;-5000;-5000;320;240");
+                Assert.True(PluginHost.Until(() => Window("Fern") != null));
             }
         }
 
@@ -217,7 +221,7 @@ namespace PluginTests
             using (var panel = new LsSidePanelUserControl())
             using (var answer = new System.Windows.Forms.Timer { Interval = 100 })
             {
-                Assert.Equal("22082", panel.Controls.OfType<TextBox>().Single().Text);
+                Assert.Equal(PluginHost.LsPort.ToString(), panel.Controls.OfType<TextBox>().Single().Text);
                 Assert.All(panel.Controls.OfType<CheckBox>(), c => Assert.True(c.Checked, c.Name));
                 gateway.Send("V^Panel;1x1;0;30;40;320;240");
                 Assert.True(PluginHost.Until(() => Window("Panel") != null));

@@ -11,14 +11,15 @@ namespace PluginTests
     /// <summary>
     /// Starts both plug-ins once for all tests, as the host does, on the sample site, on empty config
     /// folders (their files are kept for the start tests). DALTEDOR is then closed, its SUT and logic
-    /// server switched on through its own ini entries, and started again (MibeTo's logic server is on by
-    /// default). sut.ini is seeded from tests/sut.ini when that file exists.
+    /// server (on port LsPort) switched on through its own ini entries, and started again (MibeTo's
+    /// logic server is on by default). sut.ini is seeded from tests/sut.ini when that file exists.
     /// </summary>
     public class PluginHost : IDisposable
     {
         public static readonly string Build = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string DaltedorDir = Path.Combine(Build, "MIPPlugins", "DALTEDOR");
         public static readonly string MibeToDir = Path.Combine(Build, "MIPPlugins", "MibeTo");
+        public const int LsPort = 22083;
 
         public readonly string FirstDaltedorIni, FirstMibeToIni, FirstCamerasIni, FirstPresetsIni;
         public DALTEDORDefinition Daltedor;
@@ -42,12 +43,9 @@ namespace PluginTests
             FirstPresetsIni = Config(DaltedorDir, "presets.ini");
             daltedor.writeDaltedorIniEntry("SUT", "Enabled", "True");
             daltedor.writeDaltedorIniEntry("LogicServer", "Enabled", "True");
+            daltedor.writeDaltedorIniEntry("LogicServer", "ListeningPort", LsPort.ToString());
             daltedor.Close();
             daltedor.shutdown();
-
-            // LogFile archives the previous log under a name with the second it starts in; a second
-            // start within the same second cannot archive and leaves its writer stuck.
-            System.Threading.Thread.Sleep(1100);
             string sut = Path.Combine(Build, "..", "tests", "sut.ini");
             if (File.Exists(sut))
                 File.Copy(sut, Path.Combine(DaltedorDir, "config", "sut.ini"), true);

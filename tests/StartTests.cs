@@ -57,6 +57,13 @@ namespace PluginTests
             Assert.Single(host.MibeTo.ItemNodes);
             Assert.IsType<MibeTo.Client.MibeToalarmViewItemPlugin>(host.MibeTo.ViewItemPlugins.Single());
             Assert.IsType<MibeTo.Background.MibeToBackgroundPlugin>(host.MibeTo.BackgroundPlugins.Single());
+
+            // the host closes and starts it again (a new login): its plug-ins are offered once
+            host.MibeTo.Close();
+            host.MibeTo.Init();
+            Assert.Single(host.MibeTo.ItemNodes);
+            Assert.Single(host.MibeTo.ViewItemPlugins);
+            Assert.Single(host.MibeTo.BackgroundPlugins);
         }
     }
 }

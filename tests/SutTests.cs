@@ -19,7 +19,7 @@ namespace PluginTests
     /// <summary>
     /// D5-D7: the SUT50 keyboard (a fake one on 127.0.0.2 display and licence ports that collects the
     /// display texts and answers the licence query with a MAC) and the SUT side panel. Keys from
-    /// tests/sut.ini: 1 Parkplatz (PTZ), 2 Halle, 4 event "Licht an". Tile 1 of the main window is
+    /// tests/sut.ini: 1 Parkplatz (PTZ), 2 Halle, 3 a lost preset, 4 event "Licht an". Tile 1 of the main window is
     /// the one switched; it ends on Parkplatz as in the site.
     /// </summary>
     [Collection("Plugins")]
@@ -101,10 +101,12 @@ namespace PluginTests
         public void CameraKeySwitchesTheSelectedTileAndEventKeyTriggersTheEvent()
         {
             int log = LogCount;
-            Keys(7000, K2, K1, K4);
+            Keys(7000, K2, K1, K4, K3);
             Assert.True(Logged(log, "Uebersicht[1] = Halle", "Uebersicht[1] = Parkplatz", "SendMessage: Control.TriggerCommand -> 'Licht an'"));
             Assert.True(Shown("Parkplatz"));
             Assert.True(Shown("! Licht an"));
+            // key 3: a preset position that the camera no longer has
+            Assert.True(Shown("No Pos. List !"));
             Assert.Equal("00000000-0000-0000-0000-000000000102", main.GetChildren()[0].GetChildren()[1].Properties["CurrentCameraId"]);
         }
 
@@ -176,20 +178,20 @@ namespace PluginTests
         [Fact]
         public void DemoEndsAfterDemoSecondsAndKeysDoNothing()
         {
-            // a second controller, as Init makes it, on ports of its own and with a 3 s demo
+            // a second controller, as Init makes it, on ports of its own (above 32767) and with a 3 s demo
             string ini = Path.Combine(PluginHost.DaltedorDir, "config", "sut.ini");
             string saved = File.ReadAllText(ini);
-            File.WriteAllText(ini, Regex.Replace(saved, @"(DemoSecs|ListeningPort|LicensePort)=(\d)\d*", m => m.Groups[1].Value + "=" + (m.Groups[1].Value == "DemoSecs" ? "3" : m.Groups[2].Value + "001")));
+            File.WriteAllText(ini, Regex.Replace(saved, @"(DemoSecs|ListeningPort|LicensePort)=(\d)\d*", m => m.Groups[1].Value + "=" + (m.Groups[1].Value == "DemoSecs" ? "3" : "4" + m.Groups[2].Value + "001")));
             SutController demo = new SutController(host.Daltedor);
             File.WriteAllText(ini, saved);
             try
             {
                 int log = LogCount;
-                Keys(7001, K2);
+                Keys(47001, K2);
                 Assert.True(Logged(log, "Uebersicht[1] = Halle"));
                 Assert.True(Shown("! DEMO BEENDET !"));
                 log = LogCount;
-                Keys(7001, K1);
+                Keys(47001, K1);
                 Thread.Sleep(500);
                 Assert.DoesNotContain(LogSince(log), line => line.Contains("InsertBuiltinViewItem"));
             }

@@ -117,7 +117,8 @@ namespace DALTEDOR.Global
             }
             openLog();
 
-            while (!m_bShutdown)
+            // runs at least once, so lines queued before an early shutdown are written
+            do
             {
                 try
                 {
@@ -166,7 +167,7 @@ namespace DALTEDOR.Global
                 catch (Exception)
                 {
                 }
-            }
+            } while (!m_bShutdown);
         }
 
         public void addToLog(string msg)

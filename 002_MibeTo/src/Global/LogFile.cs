@@ -121,7 +121,8 @@ namespace MibeTo.Global
             {
             }
             openLog();
-            while (!m_bShutdown)
+            // runs at least once, so lines queued before an early shutdown are written
+            do
             {
                 try
                 {
@@ -165,7 +166,7 @@ namespace MibeTo.Global
                 catch (Exception)
                 {
                 }
-            }
+            } while (!m_bShutdown);
         }
 
         /// <summary>
