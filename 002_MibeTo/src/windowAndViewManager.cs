@@ -130,6 +130,9 @@ namespace MibeTo
                 m_dAlarmViewViews[name] = new alarmView(this);
             }
             m_mWindowsRects[name] = rect;
+            // The views are built with the rectangle under the default key, so a view registered
+            // under its own name leaves the configured alarm view rectangle there.
+            if (!m_mWindowsRects.ContainsKey("((AlarmView))")) m_mWindowsRects["((AlarmView))"] = Global.global.Instance.AlarmViewRect;
             // The build runs while a view is now registered, so buildAlarmViewWindow(Alarm) does
             // not call back into this method. The pending id is then cleared, so it is built at
             // most once.
@@ -208,11 +211,10 @@ namespace MibeTo
             string kName = "((AlarmView))";
             // Ensures the default "((AlarmView))" entry exists before building.
             if (m_dAlarmViewViews.Count == 0) addAlarmViewWindow(kName, Global.global.Instance.AlarmViewRect); 
-            if (!m_mWindowsRects.ContainsKey(kName)) setWindowRect(kName, Global.global.Instance.AlarmViewRect);
             foreach (string saName in m_dAlarmViewViews.Keys)
             {
                 // Every registered view is built with the rectangle stored under kName, not under
-                // its own name; kName holds the configured alarm view rectangle unless set.
+                // its own name; addAlarmViewWindow puts one there.
                 m_dAlarmViewViews[saName].buildWindow(m_mWindowsRects[kName], "Alarm-Ansicht mit Sequenzen", 5, 5);
             }
         }
@@ -223,7 +225,6 @@ namespace MibeTo
             Trace.WriteLine(">>>>>>>>>>>> clearAlarmViewWindow() " + Thread.CurrentThread.ManagedThreadId);
             string kName = "((AlarmView))";
             if (m_dAlarmViewViews.Count == 0) addAlarmViewWindow(kName, Global.global.Instance.AlarmViewRect); 
-            if (!m_mWindowsRects.ContainsKey(kName)) setWindowRect(kName, Global.global.Instance.AlarmViewRect);
                 foreach (string saName in m_dAlarmViewViews.Keys)
                     m_dAlarmViewViews[saName].clearWindow(m_mWindowsRects[kName], "Alarm-Ansicht mit Sequenzen", 5, 5);
         }
@@ -263,7 +264,6 @@ namespace MibeTo
             if (m_dAlarmViewViews.Count == 0) m_saLastAlarmCameraIds = new string[0]; 
             else
             {
-                if (!m_mWindowsRects.ContainsKey(kName)) setWindowRect(kName, Global.global.Instance.AlarmViewRect);
                 foreach (string saName in m_dAlarmViewViews.Keys)
                     m_dAlarmViewViews[saName].closeWindow(new string[0], m_mWindowsRects[kName], ""); 
             }
