@@ -34,7 +34,7 @@ namespace DALTEDOR.Client
             // keeps its previous contents.
             if (_viewItemManager.ConfigItems != null)
             {
-                FillContent(_viewItemManager.ConfigItems, _viewItemManager.SomeId);
+                FillContent(_viewItemManager.ConfigItems, _viewItemManager.SelectedId);
             }
         }
 
@@ -75,7 +75,7 @@ namespace DALTEDOR.Client
         {
             // Items.Clear in FillContent also raises SelectionChanged, with nothing selected.
             if (comboBoxID.SelectedItem != null)
-                _viewItemManager.SomeId = ((ComboBoxNode)comboBoxID.SelectedItem).Item.FQID.ObjectId;
+                _viewItemManager.SelectedId = ((ComboBoxNode)comboBoxID.SelectedItem).Item.FQID.ObjectId;
         }
     }
 

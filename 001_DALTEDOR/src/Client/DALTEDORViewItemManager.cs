@@ -10,7 +10,7 @@ namespace DALTEDOR.Client
     /// </summary>
     public class DALTEDORViewItemManager : ViewItemManager
     {
-        private Guid _someid;
+        private Guid _selectedId;
         private List<Item> _configItems;
 
         public DALTEDORViewItemManager()
@@ -24,7 +24,7 @@ namespace DALTEDOR.Client
 
             string tempString = GetProperty("SelectedGUID");
             if (tempString != null)
-                _someid = new Guid(tempString);
+                _selectedId = new Guid(tempString);
         }
 
         public override PropertiesWpfUserControl GeneratePropertiesWpfUserControl()
@@ -37,13 +37,13 @@ namespace DALTEDOR.Client
             get { return _configItems; }
         }
 
-        public Guid SomeId
+        public Guid SelectedId
         {
-            get { return _someid; }
+            get { return _selectedId; }
             set
             {
-                _someid = value;
-                SetProperty("SelectedGUID", _someid.ToString());
+                _selectedId = value;
+                SetProperty("SelectedGUID", _selectedId.ToString());
                 SaveProperties();
             }
         }
