@@ -101,7 +101,7 @@ namespace DALTEDOR
         /// </summary>
         private System.Collections.Generic.List<VideoOS.Platform.Client.ViewLayout> _viewLayouts = new System.Collections.Generic.List<VideoOS.Platform.Client.ViewLayout>() { new DALTEDORViewLayout() };
         private System.Collections.Generic.List<VideoOS.Platform.Admin.ToolsOptionsDialogPlugin> _toolsOptionsDialogPlugins = new System.Collections.Generic.List<VideoOS.Platform.Admin.ToolsOptionsDialogPlugin>();
-        private UserControl _treeNodeInofUserControl = null;
+        private UserControl _treeNodeInfoUserControl = null;
         public ViewAndLayoutItem _viewAndLayoutItem = null;
         public LsTcpServer m_pLsTcpServer = null;
         public DragAndDrop m_pDragAndDrop = null;
@@ -987,8 +987,8 @@ namespace DALTEDOR
         /// <returns>User control</returns>
         public override UserControl GenerateUserControl()
         {
-            _treeNodeInofUserControl = new HelpPage(); // Let's use the same for both parent and child info
-            return _treeNodeInofUserControl;
+            _treeNodeInfoUserControl = new HelpPage(); // Let's use the same for both parent and child info
+            return _treeNodeInfoUserControl;
         }
 
         public override bool UserControlFillEntirePanel

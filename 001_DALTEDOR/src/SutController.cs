@@ -43,7 +43,7 @@ namespace DALTEDOR
         private bool m_bShutdown = false;
         private bool m_bPtz = false;
 
-        private bool m_bismaximized = false;
+        private bool m_bIsMaximized = false;
 
         public int m_iSutLicPort = 9000;
         public int m_iSutListenPort = 7000;
@@ -1107,7 +1107,7 @@ namespace DALTEDOR
                                 new VideoOS.Platform.Messaging.Message("SmartClient.ViewItemControlCommand")
                                 { Data = "MaximizeSelectedViewItem" }))
                             );
-                        m_bismaximized = true;
+                        m_bIsMaximized = true;
                         m_iEingabe = 0;
                         return;
                     }
@@ -1118,7 +1118,7 @@ namespace DALTEDOR
                                new VideoOS.Platform.Messaging.Message("SmartClient.ViewItemControlCommand")
                                { Data = "RestoreSelectedViewItem" }))
                            );
-                        m_bismaximized = false;
+                        m_bIsMaximized = false;
                         m_iEingabe = 0;
                         return;
                     }
@@ -1310,7 +1310,7 @@ namespace DALTEDOR
                             {
                                 // show current maximized ...
 
-                                if (m_bismaximized)
+                                if (m_bIsMaximized)
                                 {
                                     VideoOS.Platform.ClientControl.Instance.CallOnUiThread((Action)(() =>
 VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
@@ -1318,7 +1318,7 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
         { Data = "RestoreSelectedViewItem" }))
  );
 
-                                    m_bismaximized = false;
+                                    m_bIsMaximized = false;
                                 }
                                 else
                                 {
@@ -1327,7 +1327,7 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
                                             new VideoOS.Platform.Messaging.Message("SmartClient.ViewItemControlCommand")
                                             { Data = "MaximizeSelectedViewItem" }))
                                         );
-                                    m_bismaximized = true;
+                                    m_bIsMaximized = true;
                                 }
 
 
@@ -1339,7 +1339,7 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
                                         new VideoOS.Platform.Messaging.Message("SmartClient.ViewItemControlCommand")
                                         { Data = "RestoreSelectedViewItem" }))
                                     );
-                                m_bismaximized = false;
+                                m_bIsMaximized = false;
                             }
                             else
                             {
@@ -1373,17 +1373,17 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
 
                                     if (iViewField < 0) iViewField = 0;
 
-                                    ViewAndLayoutItem pViewAndLayoput = null;
+                                    ViewAndLayoutItem pViewAndLayout = null;
 
                                     var properties = new System.Collections.Generic.Dictionary<string, string>();
 
-                                    pViewAndLayoput = (ViewAndLayoutItem)DALTEDOR.Global.global.Instance.ActiveLayout;
+                                    pViewAndLayout = (ViewAndLayoutItem)DALTEDOR.Global.global.Instance.ActiveLayout;
                                     DALTEDOR.Global.global.Instance.addToLog("Layout: " + DALTEDOR.Global.global.Instance.ActiveLayout.Name);
                                     DALTEDOR.Global.global.Instance.bDark = false;
                                     properties.Add("CameraId", sCameraId);
 
                                     ClientControl.Instance.CallOnUiThread((Action)(() =>
-                                                 pViewAndLayoput.InsertBuiltinViewItem(iViewField, (ViewAndLayoutItem.CameraBuiltinId), properties)));
+                                                 pViewAndLayout.InsertBuiltinViewItem(iViewField, (ViewAndLayoutItem.CameraBuiltinId), properties)));
 
                                     {
                                         Message message2 = new Message("SmartClient.SetSelectedViewItemCommand", new SetSelectedViewItemData()
@@ -1483,11 +1483,11 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
 
             if (iViewField < 0) iViewField = 0;
 
-            ViewAndLayoutItem pViewAndLayoput = null;
+            ViewAndLayoutItem pViewAndLayout = null;
 
             var properties = new System.Collections.Generic.Dictionary<string, string>();
 
-            pViewAndLayoput = (ViewAndLayoutItem)DALTEDOR.Global.global.Instance.ActiveLayout;
+            pViewAndLayout = (ViewAndLayoutItem)DALTEDOR.Global.global.Instance.ActiveLayout;
             DALTEDOR.Global.global.Instance.addToLog("Layout: " + DALTEDOR.Global.global.Instance.ActiveLayout.Name);
 
             // no more dark modus ...
@@ -1523,7 +1523,7 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
                     else
                     {
                         ClientControl.Instance.CallOnUiThread((Action)(() =>
-                                    pViewAndLayoput.InsertBuiltinViewItem(iViewField, (ViewAndLayoutItem.EmptyBuiltinId), properties))
+                                    pViewAndLayout.InsertBuiltinViewItem(iViewField, (ViewAndLayoutItem.EmptyBuiltinId), properties))
                         );
                     }
                 }
@@ -1633,10 +1633,10 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
 
                     try
                     {
-                        DALTEDOR.Global.global.Instance.addToLog("-> View Id:" + pViewAndLayoput.FQID.ToString());
+                        DALTEDOR.Global.global.Instance.addToLog("-> View Id:" + pViewAndLayout.FQID.ToString());
 
                         ClientControl.Instance.CallOnUiThread((Action)(() =>
-                                pViewAndLayoput.InsertBuiltinViewItem(iViewField, (ViewAndLayoutItem.CameraBuiltinId), properties))
+                                pViewAndLayout.InsertBuiltinViewItem(iViewField, (ViewAndLayoutItem.CameraBuiltinId), properties))
                         );
                     }
                     catch (ThreadAbortException te)

@@ -231,8 +231,8 @@ namespace DALTEDOR
             // 8 * 30 + 9 * 3 = 267 px wide and 6 * 30 + 7 * 3 = 201 px high: the grid plus two
             // rows for the bulk buttons and the licence entry.
             int iNewWidth = iColumns * iButtonSize + (iColumns + 1) * iDistance;
-            int iNewHeigth = (iLines + 2) * iButtonSize + (iLines + 3) * iDistance;
-            Size = new Size(iNewWidth, iNewHeigth);
+            int iNewHeight = (iLines + 2) * iButtonSize + (iLines + 3) * iDistance;
+            Size = new Size(iNewWidth, iNewHeight);
 			Load += new EventHandler(this.SutSidePanelUserControl_Load);
             ResumeLayout(false);
         }

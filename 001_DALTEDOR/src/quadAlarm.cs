@@ -36,7 +36,7 @@ namespace DALTEDOR
         int preSecondsActual = 0;
         int postSecondsActual = 0;
 
-        VideoOS.Platform.Messaging.MultiWindowCommandData m_RecherecheDataActual;
+        VideoOS.Platform.Messaging.MultiWindowCommandData m_RechercheDataActual;
 
         ConfigItem m_ciGroupItem = null;
         static int m_iViewCounter = 0;
@@ -356,7 +356,7 @@ namespace DALTEDOR
 
                     // Kept for the next call: the same array skips camera insertion, and the same
                     // timestamp skips reselecting restored windows.
-                    m_RecherecheDataActual = multiWindowCommandData;
+                    m_RechercheDataActual = multiWindowCommandData;
                     m_saCameraIdListActual = sCameraIdList;
                     m_sTimeStampActual = sTimeStamp;
                 }

@@ -450,8 +450,8 @@ namespace DALTEDOR
                         continue;
                     }
 
-                    var childen = window.GetChildren();
-                    foreach (var child in childen)
+                    var children = window.GetChildren();
+                    foreach (var child in children)
                     {
                         if (viewFound)
                         {

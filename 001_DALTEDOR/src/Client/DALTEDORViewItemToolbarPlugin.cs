@@ -55,11 +55,11 @@ namespace DALTEDOR.Client
             ViewAndLayoutItem viewLayout = (ViewAndLayoutItem) _window.GetChildren()[0];
             List<Item> viewItem = viewLayout.GetChildren();
             string camguid = "";
-            ViewAndLayoutItem pViewAndLayoput = null;
+            ViewAndLayoutItem pViewAndLayout = null;
 
             Dictionary<string, string> properties = new Dictionary<string, string>();
 
-            pViewAndLayoput = (ViewAndLayoutItem)(global.Instance.ActiveLayout);
+            pViewAndLayout = (ViewAndLayoutItem)(global.Instance.ActiveLayout);
             // A missing or unparsable "Index" leaves index at 0, so the first tile of the layout
             // is replaced.
             int.TryParse(_viewItemInstance.Properties["Index"], NumberStyles.Number, CultureInfo.InvariantCulture, out index);
@@ -102,7 +102,7 @@ namespace DALTEDOR.Client
                 {
                     // Camera tiles go into the global active layout, while cleared tiles go into
                     // the window's first layout.
-                    ClientControl.Instance.CallOnUiThread(delegate { pViewAndLayoput.InsertBuiltinViewItem(index, ViewAndLayoutItem.CameraBuiltinId, properties); });
+                    ClientControl.Instance.CallOnUiThread(delegate { pViewAndLayout.InsertBuiltinViewItem(index, ViewAndLayoutItem.CameraBuiltinId, properties); });
                 }
                 catch (ThreadAbortException e)
                 {
