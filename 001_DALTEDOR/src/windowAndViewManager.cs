@@ -363,7 +363,7 @@ namespace DALTEDOR
                 string title = "";
                 string name = "";
                 string type = "";
-                int iWindow = -1, id1 = -1, ax = -1, ay = -1, az = -1;
+                int iScreen = -1, iX = -1, iY = -1, iWidth = -1, iHeight = -1;
                 bool allescreen = true;
                 if (data.Count() > 1)
                 {
@@ -373,12 +373,12 @@ namespace DALTEDOR
                 }
                 if (data.Count() > 6)
                 {
-                    iWindow = Convert.ToInt32(data[2]);
-                    id1 = Convert.ToInt32(data[3]);
-                    ax = Convert.ToInt32(data[4]);
-                    ay = Convert.ToInt32(data[5]);
-                    az = Convert.ToInt32(data[6]);
-                    if (iWindow > 0)
+                    iScreen = Convert.ToInt32(data[2]);
+                    iX = Convert.ToInt32(data[3]);
+                    iY = Convert.ToInt32(data[4]);
+                    iWidth = Convert.ToInt32(data[5]);
+                    iHeight = Convert.ToInt32(data[6]);
+                    if (iScreen > 0)
                         bfullscreen = true;
                     allescreen = false;
                 }
@@ -408,8 +408,8 @@ namespace DALTEDOR
 
                 }
                 #region update existant
-                Item viewParent = null;
-                Item viewToUpdate = null;
+                Item foundView = null;
+                Item foundWindow = null;
                 bool viewFound = false;
 
                 var windows = Configuration.Instance.GetItemsByKind(Kind.Window);
@@ -466,8 +466,8 @@ namespace DALTEDOR
                             (child.Name.ToLower() == title.ToLower()))
                         {
                             viewFound = true;
-                            viewParent = child;
-                            viewToUpdate = window;
+                            foundView = child;
+                            foundWindow = window;
                             break;
                         }
                     }
@@ -485,11 +485,11 @@ namespace DALTEDOR
                             // re-created with the new layout. The window is set to the re-created
                             // view, and only then is "temp" removed, so the window never shows a
                             // view that is being deleted.
-                            var properties = viewParent.Properties;
+                            var properties = foundView.Properties;
 
                             var dataS = new MultiWindowCommandData();
                             dataS.MultiWindowCommand = "SetViewInWindow";
-                            dataS.Window = viewToUpdate.FQID;
+                            dataS.Window = foundWindow.FQID;
 
                             var viewAndLayoutItemNew = Global.global.Instance.m_ciGroupItemNew.AddChild("temp", Kind.View, FolderType.No) as ViewAndLayoutItem;
                             // m_dLayouts must contain "1x1", because it is the fallback when type
@@ -502,12 +502,12 @@ namespace DALTEDOR
                             // modified before the view is looked up again by name.
                             ClientControl.Instance.CallOnUiThread(() => viewAndLayoutItemNew.Save());
                             ClientControl.Instance.CallOnUiThread(() => Global.global.Instance.m_ciTempGroupItem.PropertiesModified());
-                            Item windowItemParent = ((Item)Global.global.Instance.m_ciGroupItemNew).GetChildren().FirstOrDefault(v => v.Name.Equals("temp"));
-                            dataS.View = windowItemParent.FQID;
+                            Item viewInGroup = Global.global.Instance.m_ciGroupItemNew.GetChildren().FirstOrDefault(v => v.Name.Equals("temp"));
+                            dataS.View = viewInGroup.FQID;
                             var result = SendMessageOnUiThread(new Message("SmartClient.MultiWindowCommand", dataS));
                             try
                             {
-                                var viewAndLayoutItem = ((Item)Global.global.Instance.m_ciGroupItemNew).GetChildren().FirstOrDefault(v => v.Name.Equals(name));
+                                var viewAndLayoutItem = Global.global.Instance.m_ciGroupItemNew.GetChildren().FirstOrDefault(v => v.Name.Equals(name));
                                 if (viewAndLayoutItem != null)
                                     Global.global.Instance.m_ciGroupItemNew.RemoveChild(viewAndLayoutItem);
                             }
@@ -525,12 +525,12 @@ namespace DALTEDOR
                             ClientControl.Instance.CallOnUiThread(() => viewAndLayoutItemNew.Save());
                             ClientControl.Instance.CallOnUiThread(() => Global.global.Instance.m_ciTempGroupItem.PropertiesModified());
 
-                            windowItemParent = ((Item)Global.global.Instance.m_ciGroupItemNew).GetChildren().FirstOrDefault(v => v.Name.Equals(name));
-                            dataS.View = windowItemParent.FQID;
+                            viewInGroup = Global.global.Instance.m_ciGroupItemNew.GetChildren().FirstOrDefault(v => v.Name.Equals(name));
+                            dataS.View = viewInGroup.FQID;
                             result = SendMessageOnUiThread(new Message("SmartClient.MultiWindowCommand", dataS));
                             try
                             {
-                                var viewAndLayoutItem = ((Item)Global.global.Instance.m_ciGroupItemNew).GetChildren().FirstOrDefault(v => v.Name.Equals("temp"));
+                                var viewAndLayoutItem = Global.global.Instance.m_ciGroupItemNew.GetChildren().FirstOrDefault(v => v.Name.Equals("temp"));
                                 if (viewAndLayoutItem != null)
                                     Global.global.Instance.m_ciGroupItemNew.RemoveChild(viewAndLayoutItem);
                             }
@@ -548,14 +548,14 @@ namespace DALTEDOR
                 if ((!allescreen) && (type == "recherche"))
                 {
                     if (Global.global.Instance.AlarmViewEnabled == true)
-                        Instance.addAlarmViewWindow(name, new Rectangle(new Point(id1, ax), new Size(ay, az)));
+                        Instance.addAlarmViewWindow(name, new Rectangle(new Point(iX, iY), new Size(iWidth, iHeight)));
                     else
-                        Instance.addQuadAlarmWindow(name, new Rectangle(new Point(id1, ax), new Size(ay, az)));
+                        Instance.addQuadAlarmWindow(name, new Rectangle(new Point(iX, iY), new Size(iWidth, iHeight)));
                 }
                 else
                 if ((!allescreen) && (type == "alarm"))
                 {
-                    Instance.addAlarmCamsWindow(name, new Rectangle(new Point(id1, ax), new Size(ay, az)));
+                    Instance.addAlarmCamsWindow(name, new Rectangle(new Point(iX, iY), new Size(iWidth, iHeight)));
                 }
                 else
                 if ((!allescreen) && (type != "recherche") && (type != "alarm"))
@@ -567,7 +567,7 @@ namespace DALTEDOR
                     {
                         // Any earlier view with the same name is removed first, because the lookup
                         // by name below takes the first match.
-                        var existingView = ((Item)Global.global.Instance.m_ciGroupItemNew).GetChildren().FirstOrDefault(v => v.Name.Equals(name));
+                        var existingView = Global.global.Instance.m_ciGroupItemNew.GetChildren().FirstOrDefault(v => v.Name.Equals(name));
                         if (existingView != null)
                             Global.global.Instance.m_ciGroupItemNew.RemoveChild(existingView);
                     }
@@ -577,33 +577,33 @@ namespace DALTEDOR
                     }
                     #region create window, view, layout
 
-                    // #2 update to manage floating windows on multiple screens
+                    // manage floating windows on multiple screens
                     Item ScreenItemSelected = null;
                     var items = Configuration.Instance.GetItemsByKind(Kind.Screen);
                     // Screen values 1 to 8 pick that screen from the configured screen list. A
                     // value beyond the number of configured screens falls through to the automatic
                     // choice (9).
-                    if (iWindow > 0 && iWindow < 9)
+                    if (iScreen > 0 && iScreen < 9)
                     {
-                        if (iWindow <= items.Count())
-                            ScreenItemSelected = items[iWindow - 1];
+                        if (iScreen <= items.Count())
+                            ScreenItemSelected = items[iScreen - 1];
                         else
-                            iWindow = 9;
+                            iScreen = 9;
                     }
                     // Picks the monitor whose working area overlaps the requested rectangle the
                     // most. For example, take x=1800, y=100, w=400, h=300 on two 1920-wide screens
                     // side by side. The first screen overlaps 120*300=36000 and the second
                     // 280*300=84000, so the second is chosen.
-                    if (iWindow == 9)
+                    if (iScreen == 9)
                     {
                         int iArea_maxi = 0;
                         int iScreen_maxi = -1;
                         for (int i1 = 0; i1 < Screen.AllScreens.Count(); i1++)
                         {
-                            int ax_temp = id1;
-                            int ay_temp = ax;
-                            int ax2_temp = id1 + ay;
-                            int ay2_temp = ax + az;
+                            int ax_temp = iX;
+                            int ay_temp = iY;
+                            int ax2_temp = iX + iWidth;
+                            int ay2_temp = iY + iHeight;
                             Screen item_temp = Screen.AllScreens[i1];
                             int x3_temp = item_temp.WorkingArea.X;
                             int y3_temp = item_temp.WorkingArea.Y;
@@ -639,39 +639,38 @@ namespace DALTEDOR
                         // so both lists are taken to be in the same order. A monitor beyond that
                         // list, or no overlap at all, falls back to the first screen below.
                         if (iScreen_maxi > -1)
-                            iWindow = iScreen_maxi;  // Set the proper screen by order, matching by Area
-                        if (iWindow > 0 && iWindow <= items.Count())
-                            ScreenItemSelected = items[iWindow - 1];
+                            iScreen = iScreen_maxi;  // Set the proper screen by order, matching by Area
+                        if (iScreen > 0 && iScreen <= items.Count())
+                            ScreenItemSelected = items[iScreen - 1];
                     }
-                    // #2 update end
 
-                    if (iWindow == 0 || ScreenItemSelected == null)
+                    if (iScreen == 0 || ScreenItemSelected == null)
                     {
                         ScreenItemSelected = Configuration.Instance.GetItemsByKind(Kind.Screen).FirstOrDefault();                   // select windows by number
                     }
 
-                    var viewAndLayoutItem1 = Global.global.Instance.m_ciGroupItemNew.AddChild(name, Kind.View, FolderType.No) as ViewAndLayoutItem;
-                    m_mViewAndLayoutItems[name] = viewAndLayoutItem1;
-                    viewAndLayoutItem1.Layout = Global.global.Instance.m_dLayouts["1x1"];
+                    var newViewAndLayoutItem = Global.global.Instance.m_ciGroupItemNew.AddChild(name, Kind.View, FolderType.No) as ViewAndLayoutItem;
+                    m_mViewAndLayoutItems[name] = newViewAndLayoutItem;
+                    newViewAndLayoutItem.Layout = Global.global.Instance.m_dLayouts["1x1"];
                     if (Global.global.Instance.m_dLayouts.ContainsKey(type))
-                        viewAndLayoutItem1.Layout = Global.global.Instance.m_dLayouts[type];
+                        newViewAndLayoutItem.Layout = Global.global.Instance.m_dLayouts[type];
                     m_dNameLayout[name] = type;
-                    ClientControl.Instance.CallOnUiThread(() => viewAndLayoutItem1.Save());
+                    ClientControl.Instance.CallOnUiThread(() => newViewAndLayoutItem.Save());
                     ClientControl.Instance.CallOnUiThread(() => Global.global.Instance.m_ciTempGroupItem.PropertiesModified());
                     // The new window is opened from the first configured window item.
-                    Item WindowItem2 = Configuration.Instance.GetItemsByKind(Kind.Window).FirstOrDefault();
-                    Item viewAndLayoutItem = ((Item)Global.global.Instance.m_ciGroupItemNew).GetChildren().FirstOrDefault(v => v.Name.Equals(name));
+                    Item FirstWindowItem = Configuration.Instance.GetItemsByKind(Kind.Window).FirstOrDefault();
+                    Item viewAndLayoutItem = Global.global.Instance.m_ciGroupItemNew.GetChildren().FirstOrDefault(v => v.Name.Equals(name));
 
                     Global.global.Instance.m_View_Camera.Clear();
                     var windowData = new MultiWindowCommandData();
                     if (ScreenItemSelected != null)
                         windowData.Screen = ScreenItemSelected.FQID;
-                    windowData.Window = WindowItem2.FQID;
+                    windowData.Window = FirstWindowItem.FQID;
                     windowData.View = viewAndLayoutItem.FQID;
-                    windowData.X = id1;
-                    windowData.Y = ax;
-                    windowData.Height = az;
-                    windowData.Width = ay;
+                    windowData.X = iX;
+                    windowData.Y = iY;
+                    windowData.Height = iHeight;
+                    windowData.Width = iWidth;
                     // Any screen value above 0 opens full screen, including the automatic choice
                     // 9.
                     if (bfullscreen)
@@ -680,8 +679,7 @@ namespace DALTEDOR
                         windowData.MultiWindowCommand = "OpenFloatingWindow";
                     windowData.PlaybackSupportedInFloatingWindow = false;
 
-                    Collection<object> result = new Collection<object>();
-                    result = SendMessageOnUiThread(new Message("SmartClient.MultiWindowCommand", windowData));
+                    Collection<object> result = SendMessageOnUiThread(new Message("SmartClient.MultiWindowCommand", windowData));
                     // The first reply is taken as the new window's FQID. It is recorded against
                     // the name and, when known, against the chosen screen.
                     if (result.Count() > 0)
