@@ -656,7 +656,7 @@ namespace DALTEDOR
 
                         // Camera entries are numbered from 1 in the order of m_mCameraList, using
                         // the same "<ObjectId>_<Name>" format that the reading loop splits on '_'.
-                        iniFileCam.Write(ijj.ToString(), tmpKeyValue.Key.ToString() + "_" + tmpKeyValue.Value.Name, "Cameras");
+                        iniFileCam.Write(ijj.ToString(), tmpKeyValue.Key + "_" + tmpKeyValue.Value.Name, "Cameras");
 
                         ijj++;
 
@@ -782,7 +782,7 @@ namespace DALTEDOR
 
                                 if (sCam1 == sCam2)
                                 {
-                                    iniFileCam3.Write(ix.ToString(), tmpKeyValue.Value.Name.ToString() + "_" + tmpKeyValue.Key.ToString(), "Kamera" + i3.ToString());
+                                    iniFileCam3.Write(ix.ToString(), tmpKeyValue.Value.Name + "_" + tmpKeyValue.Key, "Kamera" + i3.ToString());
 
                                     ix++;
                                 }

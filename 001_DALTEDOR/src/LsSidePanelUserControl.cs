@@ -29,7 +29,7 @@ namespace DALTEDOR
                 if (m_pIniLs != null)
                 {
                     if (m_pIniLs.KeyExists("ListeningPort", "LogicServer"))
-                        textBox1.Text = (string)m_pIniLs.Read("Listeningport", "LogicServer");
+                        textBox1.Text = m_pIniLs.Read("Listeningport", "LogicServer");
                     if (m_pIniLs.KeyExists("Enabled", "LogicServer"))
                     {
                         // Convert.ToBoolean accepts only "True" or "False", ignoring case. Any

@@ -763,7 +763,7 @@ namespace DALTEDOR
 
                                         m_bEingabe_pos = true;
 
-                                        sendTemp2sut(pEvent.Name.ToString(), 1000, false, true);
+                                        sendTemp2sut(pEvent.Name, 1000, false, true);
                                         m_iEingabe = 0;
                                     }
                                     else
@@ -988,8 +988,6 @@ namespace DALTEDOR
 
         public void buttonPressed(int iButton)
         {
-            iButton = (int)Convert.ToInt32(iButton);
-
             if (iButton == 32)       // x Mitte links
             {
                 // select current camera again ... 
@@ -1210,7 +1208,7 @@ namespace DALTEDOR
 
                     if (m_iEingabe >= 100)
                     {
-                        m_iEingabe = (int)iNum;
+                        m_iEingabe = iNum;
                         send2sut("  " + m_iEingabe.ToString(), false, true, true);
                     }
                     else if (m_iEingabe > 0)
@@ -1617,7 +1615,7 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
 
                 //////
 
-                DALTEDOR.Global.global.Instance.addToLog("Camera-Object Id:" + sCameraObjectId.ToString());
+                DALTEDOR.Global.global.Instance.addToLog("Camera-Object Id:" + sCameraObjectId);
             }
 
 
@@ -1902,7 +1900,7 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
             {
                 Item item = liste[i]; // window item so far ...
 
-                if (item.HasChildren != (HasChildren)1) // children are layouts of the window 
+                if (item.HasChildren != HasChildren.No) // children are layouts of the window 
                 {
                     List<Item> layouts = item.GetChildren();
 

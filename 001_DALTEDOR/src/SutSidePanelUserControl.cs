@@ -315,7 +315,7 @@ namespace DALTEDOR
                 Button btn = (Button)sender;
                 if (m_mButton2number.ContainsKey(btn))
                 {
-                    int iButtonNumber = m_mButton2number[(Button)sender];
+                    int iButtonNumber = m_mButton2number[btn];
                     string sNumBlock = "";
                     if (DALTEDOR.Global.global.Instance.isNumBlock(iButtonNumber)) sNumBlock = " " + DALTEDOR.Global.global.Instance.getStringFromNumBlockButton(iButtonNumber);
                     // Clearing keeps the num-block label, here with a leading space, and removes
@@ -419,7 +419,7 @@ namespace DALTEDOR
                 Button btn = (Button)sender;
                 if (m_mButton2number.ContainsKey(btn))
                 {
-                    int iButtonNumber = m_mButton2number[(Button)sender];
+                    int iButtonNumber = m_mButton2number[btn];
 
                     var picker = new ItemPickerForm();
                     picker.TopLabel = "";
@@ -456,7 +456,7 @@ namespace DALTEDOR
                 Button btn = (Button)sender;
                 if (m_mButton2number.ContainsKey(btn))
                 {
-                    int iButtonNumber = m_mButton2number[(Button)sender];
+                    int iButtonNumber = m_mButton2number[btn];
 
                     var picker = new ItemPickerForm();
                     picker.KindFilter = Kind.Camera;
@@ -495,7 +495,7 @@ namespace DALTEDOR
                 Button btn = (Button)sender;
                 if (m_mButton2number.ContainsKey(btn))
                 {
-                    int iButtonNumber = m_mButton2number[(Button)sender];
+                    int iButtonNumber = m_mButton2number[btn];
 
                     var picker = new ItemPickerForm();
                     picker.KindFilter = Kind.Preset;
@@ -541,7 +541,7 @@ namespace DALTEDOR
                 Button btn = (Button)sender;
                 if (m_mButton2number.ContainsKey(btn))
                 {
-                    int iButtonNumber = m_mButton2number[(Button)sender];
+                    int iButtonNumber = m_mButton2number[btn];
                     btn.Text = "K+";
 					m_mToolTipList[iButtonNumber].SetToolTip(btn, "Kachel maximieren");
 
@@ -561,7 +561,7 @@ namespace DALTEDOR
                 Button btn = (Button)sender;
                 if (m_mButton2number.ContainsKey(btn))
                 {
-                    int iButtonNumber = m_mButton2number[(Button)sender];
+                    int iButtonNumber = m_mButton2number[btn];
                     btn.Text = "K-";
 					m_mToolTipList[iButtonNumber].SetToolTip(btn, "Kachel normalisieren");
 

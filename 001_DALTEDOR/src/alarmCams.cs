@@ -163,7 +163,7 @@ namespace DALTEDOR
             {
                 // init temporary group:
                 if (Global.global.Instance.m_ciTempGroupItem == null)
-                    Global.global.Instance.m_ciTempGroupItem = (ConfigItem)ClientControl.Instance.CreateTemporaryGroupItem("DALTEDOR Temporär");
+                    Global.global.Instance.m_ciTempGroupItem = ClientControl.Instance.CreateTemporaryGroupItem("DALTEDOR Temporär");
                 if (Global.global.Instance.m_ciGroupItemNew == null)
                     Global.global.Instance.m_ciGroupItemNew = Global.global.Instance.m_ciTempGroupItem.AddChild("show", Kind.View, FolderType.UserDefined);
                 //init end.                

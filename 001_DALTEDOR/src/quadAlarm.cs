@@ -153,7 +153,7 @@ namespace DALTEDOR
             {
                 // An empty or null camera list, or an unparsable timestamp, throws here or on the
                 // next line before any state changes. The catch below only traces it.
-                Trace.WriteLine(sCameraIdList[0] + " " + sTimeStamp.ToString());
+                Trace.WriteLine(sCameraIdList[0] + " " + sTimeStamp);
 
                 DateTime dtTimestamp = DateTime.Parse(sTimeStamp);
 
@@ -182,7 +182,7 @@ namespace DALTEDOR
                     // The temporary group is shared through the global instance and created once;
                     // the "alarm" folder under it is created once per quadAlarm.
                     if (Global.@global.Instance.m_ciTempGroupItem == null)
-                        Global.@global.Instance.m_ciTempGroupItem = (ConfigItem)ClientControl.Instance.CreateTemporaryGroupItem("DALTEDOR Temporär");
+                        Global.@global.Instance.m_ciTempGroupItem = ClientControl.Instance.CreateTemporaryGroupItem("DALTEDOR Temporär");
 
 
                     if (m_ciGroupItemNew == null)
@@ -329,7 +329,7 @@ namespace DALTEDOR
                             ClientControl.Instance.CallOnUiThread(delegate {
                                 EnvironmentManager.Instance.SendMessage(new Message("SmartClient.PlaybackCommand", new PlaybackCommandData { Command = sCommand, DateTime = dtTimestamp, Speed = 1.0 }));
                             });
-                            Trace.WriteLine(sCamId + " " + sCommand + " " + sTimeStamp.ToString());
+                            Trace.WriteLine(sCamId + " " + sCommand + " " + sTimeStamp);
 
 
                             sCommand = "PlayForward";

@@ -271,9 +271,9 @@ namespace DALTEDOR
                 if (exc.InnerException != null)
                 {
                     if (exc.InnerException.Message != null)
-                        errorString = " (" + exc.InnerException.Message.ToString() + ")";
+                        errorString = " (" + exc.InnerException.Message + ")";
                 }
-                Trace.WriteLine("ERROR buildAlarmViewWindow(" + sAlarmId + "(sAlarmId) " + sAlarmDefinitionObjectid + "(sAlarmDefinitionObjectid) " + exc.Message.ToString());
+                Trace.WriteLine("ERROR buildAlarmViewWindow(" + sAlarmId + "(sAlarmId) " + sAlarmDefinitionObjectid + "(sAlarmDefinitionObjectid) " + exc.Message);
             }
         }
 
@@ -301,9 +301,9 @@ namespace DALTEDOR
                 if (exc.InnerException != null)
                 {
                     if (exc.InnerException.Message != null)
-                        errorString = " (" + exc.InnerException.Message.ToString() + ")";
+                        errorString = " (" + exc.InnerException.Message + ")";
                 }
-                Trace.WriteLine("ERROR buildAlarmViewWindow(String sAlarmId '" + sAlarmId + "' \n " + exc.Message.ToString() + "\n" + errorString);
+                Trace.WriteLine("ERROR buildAlarmViewWindow(String sAlarmId '" + sAlarmId + "' \n " + exc.Message + "\n" + errorString);
             }
         }
 
