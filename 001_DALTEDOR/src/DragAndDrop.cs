@@ -163,8 +163,7 @@ namespace DALTEDOR
         {
             try
             {
-                int idx = imageViewerAddOn.ViewItemIndex;
-                return idx;
+                return imageViewerAddOn.ViewItemIndex;
             }
             catch (Exception)
             {
@@ -246,7 +245,6 @@ namespace DALTEDOR
                     {
 
                         bool bn = true;
-                        List<Item> views = Configuration.Instance.GetItemsByKind(Kind.Window);
                         foreach (var it in Configuration.Instance.GetItemsByKind(Kind.Window))
                         {
                             if (imageViewerAddOn.WindowInformation.Window.FQID == it.FQID)
@@ -460,13 +458,7 @@ namespace DALTEDOR
                 // Kachel means tile; vi stays 0 when no tile matched.
                 Trace.WriteLine("Dropping: " + sData + "-> View:" + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.FQID.ObjectId.ToString() + " Kachel:" + vi.ToString());
 
-                byte[] bytearray = null;
-                string str = sData;
-                // The buffer allocated from GetByteCount is replaced straight away by the array
-                // from GetBytes.
-                int intrxbyte = System.Text.Encoding.UTF8.GetByteCount(str);
-                bytearray = new byte[intrxbyte];
-                bytearray = System.Text.Encoding.UTF8.GetBytes(str);
+                byte[] bytearray = System.Text.Encoding.UTF8.GetBytes(sData);
                 // Base64 keeps '^' and other separators in the dropped text from breaking the
                 // message fields.
                 String base64data = Convert.ToBase64String(bytearray);

@@ -497,11 +497,10 @@ namespace DALTEDOR
 
             string nummerweise = "";
             int counter = 0;
-            string originalstring = eingabe;
             bool flag = false;
             int ergebnisnummerweise = 0;
             //finde herraus an welcher Position die Ziffer beginnt
-            foreach (char ergebnis in originalstring)
+            foreach (char ergebnis in eingabe)
             {
                 if (ergebnis >= '0' && ergebnis <= '9')
                 {
@@ -522,7 +521,7 @@ namespace DALTEDOR
             int.TryParse(nummerweise, out ergebnisnummerweise);
             // counter also counts the non-digit character that ended the run, so the returned
             // remainder starts after it.
-            return Tuple.Create(ergebnisnummerweise, originalstring.Substring(counter));
+            return Tuple.Create(ergebnisnummerweise, eingabe.Substring(counter));
         }
         #endregion
     }
