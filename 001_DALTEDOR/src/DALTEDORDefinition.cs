@@ -596,11 +596,11 @@ namespace DALTEDOR
                 //*************************************************
                 //Used, if no Windows-Camera-Order.ini
                 //*************************************************
-                int ijj = 0;
+                int iCount = 0;
                 bool any;
 
 
-                ijj = 0;
+                iCount = 0;
                 any = false;
 
 
@@ -615,7 +615,7 @@ namespace DALTEDOR
                         // Any property whose name contains "PTZ", in any case, decides the PTZ
                         // flag, and only the value "yes", in any case, means true. The flag any
                         // makes sure a camera with several matching properties is counted once in
-                        // ijj, while the dictionary entry is simply overwritten.
+                        // iCount, while the dictionary entry is simply overwritten.
                         if (tmpKeyItem.Key.ToUpper().Contains("PTZ"))
                         {
 
@@ -625,7 +625,7 @@ namespace DALTEDOR
 
                                 if (!any)
                                 {
-                                    ijj++;
+                                    iCount++;
                                     any = true;
                                 }
                             }
@@ -637,10 +637,10 @@ namespace DALTEDOR
 
                 }
 
-                // ijj counts cameras with at least one PTZ property set to "yes".
-                addToLog("" + ijj.ToString() + " PTZ Cameras found");
+                // iCount counts cameras with at least one PTZ property set to "yes".
+                addToLog("" + iCount.ToString() + " PTZ Cameras found");
 
-                ijj = 1;
+                iCount = 1;
                 IniFile iniFileCam = new IniFile("cameras.ini");
 
                 // cameras.ini is written only once, while its "OK" key is missing. From then on
@@ -656,9 +656,9 @@ namespace DALTEDOR
 
                         // Camera entries are numbered from 1 in the order of m_mCameraList, using
                         // the same "<ObjectId>_<Name>" format that the reading loop splits on '_'.
-                        iniFileCam.Write(ijj.ToString(), tmpKeyValue.Key + "_" + tmpKeyValue.Value.Name, "Cameras");
+                        iniFileCam.Write(iCount.ToString(), tmpKeyValue.Key + "_" + tmpKeyValue.Value.Name, "Cameras");
 
-                        ijj++;
+                        iCount++;
 
 
                     }
@@ -751,12 +751,12 @@ namespace DALTEDOR
                 //presets.ini from cameras.ini:
                 //get Camera_ID, find Position in m_mPtzPosList, add to Header in presets.ini
                 //
-                IniFile iniFileCam3 = new IniFile("presets.ini");
+                IniFile iniFilePresets = new IniFile("presets.ini");
                 // presets.ini is generated only while its "OK" key is missing. After the first run
                 // it is left as it is, so manual edits survive restarts and configuration reloads.
-                if (!iniFileCam3.KeyExists("OK", "Positions"))
+                if (!iniFilePresets.KeyExists("OK", "Positions"))
                 {
-                    iniFileCam3.Write("OK", "true", "Positions");
+                    iniFilePresets.Write("OK", "true", "Positions");
                     for (int i3 = 1; i3 <= 9999; i3++)
                     {
 
@@ -782,7 +782,7 @@ namespace DALTEDOR
 
                                 if (sCam1 == sCam2)
                                 {
-                                    iniFileCam3.Write(ix.ToString(), tmpKeyValue.Value.Name + "_" + tmpKeyValue.Key, "Kamera" + i3.ToString());
+                                    iniFilePresets.Write(ix.ToString(), tmpKeyValue.Value.Name + "_" + tmpKeyValue.Key, "Kamera" + i3.ToString());
 
                                     ix++;
                                 }
@@ -1332,11 +1332,11 @@ namespace DALTEDOR
 
                     if (tmpAlarm.ObjectList != null)
                     {
-                        foreach (AnalyticsObject objList in (System.Collections.Generic.List<AnalyticsObject>)tmpAlarm.ObjectList)
+                        foreach (AnalyticsObject analyticsObject in (System.Collections.Generic.List<AnalyticsObject>)tmpAlarm.ObjectList)
                         {
-                            if (objList != null)
+                            if (analyticsObject != null)
                             {
-                                _AlarmObjectString[0] += " " + objList.Value;
+                                _AlarmObjectString[0] += " " + analyticsObject.Value;
                             }
 
                         } // foreach
@@ -1385,11 +1385,11 @@ namespace DALTEDOR
                       tmpBaseEvent.EventHeader.CustomTag;
                     if (tmpAnalyticsEvent.ObjectList != null)
                     {
-                        foreach (AnalyticsObject objList in (System.Collections.Generic.List<AnalyticsObject>)tmpAnalyticsEvent.ObjectList)
+                        foreach (AnalyticsObject analyticsObject in (System.Collections.Generic.List<AnalyticsObject>)tmpAnalyticsEvent.ObjectList)
                         {
-                            if (objList != null)
+                            if (analyticsObject != null)
                             {
-                                _AnalyticsEventObjectString[0] += " " + objList.Value;
+                                _AnalyticsEventObjectString[0] += " " + analyticsObject.Value;
                             }
 
                         } // foreach

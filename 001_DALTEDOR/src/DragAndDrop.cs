@@ -173,7 +173,7 @@ namespace DALTEDOR
         }
 
         /// <summary>
-        /// Works out the 1-based tile (vi) that the target button sits on and sends the dropped
+        /// Works out the 1-based tile (iTile) that the target button sits on and sends the dropped
         /// text with it; any exception is shown in a message box.
         /// </summary>
         void prButtonDrop(object sender, System.Windows.DragEventArgs e)
@@ -187,27 +187,27 @@ namespace DALTEDOR
                 string sData = (string)e.Data.GetData(System.Windows.DataFormats.UnicodeText);
                 // Drops that carry no Unicode text are ignored without any message.
                 if (sData == null) return;
-                System.Windows.Controls.Button btb = (System.Windows.Controls.Button)sender;
-                VideoOS.Platform.Client.ImageViewerAddOn imageViewerAddOn = m_mButtons2ImageViewerAddOn[btb];
+                System.Windows.Controls.Button button = (System.Windows.Controls.Button)sender;
+                VideoOS.Platform.Client.ImageViewerAddOn imageViewerAddOn = m_mButtons2ImageViewerAddOn[button];
 
                 System.Windows.WindowState ws;
 
-                int f = 0, p = 0;
+                int iMajor = 0, iMinor = 0;
                 string productString = VideoOS.Platform.EnvironmentManager.Instance.EnvironmentProduct;
                 // Takes a two-digit major and one-digit minor from the product string; "XProtect
-                // Smart Client 2023.1" gives no match because of the four-digit year, so f and p
-                // stay 0.
+                // Smart Client 2023.1" gives no match because of the four-digit year, so iMajor and
+                // iMinor stay 0.
                 Regex r = new Regex("^(.*)([0-9][0-9])\\.([0-9])(.*)$");
                 Match m = r.Match(productString);
                 if (m.Success)
                 {
-                    f = int.Parse(m.Groups[2].Value);
-                    p = int.Parse(m.Groups[3].Value);
+                    iMajor = int.Parse(m.Groups[2].Value);
+                    iMinor = int.Parse(m.Groups[3].Value);
                 }
                 int viewItemId = -1;
-                // Example: "23.1" gives f=23, p=1 and the client's own index is used; "23.0" or no
-                // match falls through to the geometry estimate.
-                if ((f > 22) && (p > 0))
+                // Example: "23.1" gives iMajor=23, iMinor=1 and the client's own index is used; "23.0"
+                // or no match falls through to the geometry estimate.
+                if ((iMajor > 22) && (iMinor > 0))
                 {
                     try
                     {
@@ -215,18 +215,18 @@ namespace DALTEDOR
                     }
                     catch (Exception) { viewItemId = -1; }
                 }
-                int vi = 0;
+                int iTile = 0;
                 // ViewItemIndex is 0-based and the gateway gets 1-based tiles, so 0 means not yet
                 // known.
-                if (viewItemId > -1) vi = viewItemId + 1;
+                if (viewItemId > -1) iTile = viewItemId + 1;
 
 
 
-                double md = 1.0;
+                double dDpiScale = 1.0;
 
                 // Geometry fallback: works out the tile from the viewer's location and size within
                 // the layout.
-                if (vi < 1)
+                if (iTile < 1)
                 {
                     int locX = imageViewerAddOn.Location.X;
                     int locY = imageViewerAddOn.Location.Y;
@@ -241,10 +241,10 @@ namespace DALTEDOR
                     Trace.WriteLine("imageViewerAddOn: LocX " + locX.ToString() + " locY " + locY.ToString() + " SizeX " + sizeX.ToString() + " SizeY " + sizeY.ToString());
                     // Only on 22.3, and only for non-floating windows whose parent id starts with
                     // "0000", are pixels scaled up by the primary screen's DPI factor.
-                    if ((f == 22) && (p == 3)) //fullscreen handling
+                    if ((iMajor == 22) && (iMinor == 3)) //fullscreen handling
                     {
 
-                        bool bn = true;
+                        bool bNotFloating = true;
                         foreach (var it in Configuration.Instance.GetItemsByKind(Kind.Window))
                         {
                             if (imageViewerAddOn.WindowInformation.Window.FQID == it.FQID)
@@ -253,22 +253,22 @@ namespace DALTEDOR
                                 ws = VideoOS.Platform.ClientControl.Instance.GetWindowState(it.FQID);
                                 // A window whose name contains "floating" in any case skips the
                                 // DPI scaling.
-                                if (it.Name.ToLower().Contains("floating")) bn = false;
+                                if (it.Name.ToLower().Contains("floating")) bNotFloating = false;
                             }
 
                         }
-                        if (bn) //no floating
+                        if (bNotFloating) //no floating
                         {
 
                             if (imageViewerAddOn.WindowInformation.Window.FQID.ParentId.ToString().StartsWith("0000"))
                             {
-                                md = Screen.PrimaryScreen.Bounds.Width / SystemParameters.PrimaryScreenWidth;
-                                locX = (int)((double)(locX) * (md));
-                                locY = (int)((double)(locY) * (md));
+                                dDpiScale = Screen.PrimaryScreen.Bounds.Width / SystemParameters.PrimaryScreenWidth;
+                                locX = (int)((double)(locX) * (dDpiScale));
+                                locY = (int)((double)(locY) * (dDpiScale));
 
-                                sizeX = (int)((double)(sizeX) * (md));//Viewdimensions
+                                sizeX = (int)((double)(sizeX) * (dDpiScale));//Viewdimensions
 
-                                sizeY = (int)((double)(sizeY) * (md));
+                                sizeY = (int)((double)(sizeY) * (dDpiScale));
 
                             }
                         }
@@ -386,15 +386,15 @@ namespace DALTEDOR
                                 int yc = myy * imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[r2].Height / sizeY;
                                 if ((xc >= left1 && xc <= right1) && (yc >= top1 && yc <= bottom1))
                                 {
-                                    vi = r2 + 1;
+                                    iTile = r2 + 1;
                                     break;
                                 }
                             }
 
-                            // Takes 6 px per tile, scaled by md, as frame size when estimating the
-                            // outer border.
-                            int tilesWidth = sizeX * tileColumns + (int)(tileColumns * 6 * md);
-                            int tilesHeight = sizeY * tileRows + (int)(tileRows * 6 * md);
+                            // Takes 6 px per tile, scaled by dDpiScale, as frame size when estimating
+                            // the outer border.
+                            int tilesWidth = sizeX * tileColumns + (int)(tileColumns * 6 * dDpiScale);
+                            int tilesHeight = sizeY * tileRows + (int)(tileRows * 6 * dDpiScale);
                             int borderX = SizeWidth - tilesWidth;
                             int borderY = SizeHeight - tilesHeight;
                             int centerX = locX + sizeX / 2 - borderX;
@@ -422,7 +422,7 @@ namespace DALTEDOR
                                 // earlier tile.
                                 if ((layoutX >= left2 && layoutX <= right2) && (layoutY >= top2 && layoutY <= bottom2))
                                 {
-                                    vi = k + 1;
+                                    iTile = k + 1;
                                     break;
                                 }
                             }
@@ -445,7 +445,7 @@ namespace DALTEDOR
                                 yc = (locY * imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[d].Height / sizeY) ;
                                 if ((xc >= left1 && xc <= right1) && (yc >= top1 && yc <= bottom1))
                                 {
-                                    vi = d + 1;
+                                    iTile = d + 1;
                                     break;
                                 }
                             }
@@ -455,8 +455,8 @@ namespace DALTEDOR
 
 
 
-                // Kachel means tile; vi stays 0 when no tile matched.
-                Trace.WriteLine("Dropping: " + sData + "-> View:" + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.FQID.ObjectId.ToString() + " Kachel:" + vi.ToString());
+                // Kachel means tile; iTile stays 0 when no tile matched.
+                Trace.WriteLine("Dropping: " + sData + "-> View:" + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.FQID.ObjectId.ToString() + " Kachel:" + iTile.ToString());
 
                 byte[] bytearray = System.Text.Encoding.UTF8.GetBytes(sData);
                 // Base64 keeps '^' and other separators in the dropped text from breaking the
@@ -465,7 +465,7 @@ namespace DALTEDOR
 
                 // Fields are separated by '^': command, text, window(view), tile, view object id.
                 // Window and view names are sent as they are.
-                bool b_send = m_pDef.send2Ls("?MAP" + "^" + base64data + "^" + imageViewerAddOn.WindowInformation.Window.Name + "(" + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Name + ")" + "^" + vi.ToString() + "^" + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.FQID.ObjectId.ToString());
+                bool b_send = m_pDef.send2Ls("?MAP" + "^" + base64data + "^" + imageViewerAddOn.WindowInformation.Window.Name + "(" + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Name + ")" + "^" + iTile.ToString() + "^" + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.FQID.ObjectId.ToString());
                 if (!b_send) System.Windows.MessageBox.Show("No Gateway available");
             }
             catch (Exception e2)

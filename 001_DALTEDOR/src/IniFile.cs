@@ -30,21 +30,21 @@ namespace DALTEDOR
                  // every other name is placed in this plugin's config folder.
                  if (IniPath == "MibeTo\\daltedor.ini")
                   {
-                      string tf = DALTEDOR.Global.global.Instance.m_sPluginPath;
+                      string sFolder = DALTEDOR.Global.global.Instance.m_sPluginPath;
                       // Replaces every "DALTEDOR" in the path, including any in parent folders.
-                      tf = tf.Replace("DALTEDOR", "MibeTo");
-                      System.IO.Directory.CreateDirectory(tf);
-                      IniPath = tf + @"\config\" + "DALTEDOR.INI";
+                      sFolder = sFolder.Replace("DALTEDOR", "MibeTo");
+                      System.IO.Directory.CreateDirectory(sFolder);
+                      IniPath = sFolder + @"\config\" + "DALTEDOR.INI";
                       // IniPath is never null at this point, so the EXE-name fallback is never
                       // used.
                       Path = new FileInfo(IniPath ?? EXE + ".ini").FullName;
                   }
                   else
                   {
-                      string tf = DALTEDOR.Global.global.Instance.m_sPluginPath + @"\config\";
+                      string sFolder = DALTEDOR.Global.global.Instance.m_sPluginPath + @"\config\";
                       // Creates the config folder so the first Write can make the file.
-                      System.IO.Directory.CreateDirectory(tf);
-                      IniPath = tf + IniPath;
+                      System.IO.Directory.CreateDirectory(sFolder);
+                      IniPath = sFolder + IniPath;
                       Path = new FileInfo(IniPath ?? EXE + ".ini").FullName;
                   }
             }

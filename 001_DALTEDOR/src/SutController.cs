@@ -50,7 +50,7 @@ namespace DALTEDOR
 
 
         // Udp client for window switch notifications
-        private UdpClient m_pUdpListener = new UdpClient();
+        private UdpClient m_pUdpNotifier = new UdpClient();
 
 
         // diagnostic only
@@ -671,7 +671,7 @@ namespace DALTEDOR
 
             if (m_pSutServer != null) m_pSutServer.shutdown();
             if (m_pLicServer != null) m_pLicServer.shutdown();
-            m_pUdpListener.Close();
+            m_pUdpNotifier.Close();
 
 
 
@@ -754,16 +754,16 @@ namespace DALTEDOR
                                 {
                                     if (DALTEDOR.Global.global.Instance.m_mPtzPosList.ContainsKey(pCurrentCamera.FQID.ObjectId + "_" + m_iEingabe.ToString()))
                                     {
-                                        Item pEvent = DALTEDOR.Global.global.Instance.m_mPtzPosList[pCurrentCamera.FQID.ObjectId + "_" + m_iEingabe.ToString()];
+                                        Item pPreset = DALTEDOR.Global.global.Instance.m_mPtzPosList[pCurrentCamera.FQID.ObjectId + "_" + m_iEingabe.ToString()];
 
                                         Message message = new Message(MessageId.Control.TriggerCommand);
-                                        EnvironmentManager.Instance.SendMessage(message, pEvent.FQID);
+                                        EnvironmentManager.Instance.SendMessage(message, pPreset.FQID);
 
                                         bGotPos = true;
 
                                         m_bEingabe_pos = true;
 
-                                        sendTemp2sut(pEvent.Name, 1000, false, true);
+                                        sendTemp2sut(pPreset.Name, 1000, false, true);
                                         m_iEingabe = 0;
                                     }
                                     else
@@ -1064,14 +1064,14 @@ namespace DALTEDOR
             {
                 switchWindow(false);
                 byte[] sendBytes = Encoding.ASCII.GetBytes("SUT50OK");
-                m_pUdpListener.Send(sendBytes, sendBytes.Length, m_sNotifyIp, 1234);
+                m_pUdpNotifier.Send(sendBytes, sendBytes.Length, m_sNotifyIp, 1234);
             }
 
             else if (iButton == 52)
             {
                 switchWindow(true);
                 byte[] sendBytes = Encoding.ASCII.GetBytes("SUT50DEF");
-                m_pUdpListener.Send(sendBytes, sendBytes.Length, m_sNotifyIp, 1234);
+                m_pUdpNotifier.Send(sendBytes, sendBytes.Length, m_sNotifyIp, 1234);
             }
 
 
@@ -1253,12 +1253,12 @@ namespace DALTEDOR
                     string sSutNumber = "";
 
 
-                    IniFile m_pIni = new IniFile("sut.ini");
+                    IniFile pIniSut = new IniFile("sut.ini");
 
-                    if (m_pIni != null)
+                    if (pIniSut != null)
                     {
-                        if (m_pIni.KeyExists(Convert.ToString(iButton), "Buttons"))
-                            sButtonId = m_pIni.Read(Convert.ToString(iButton), "Buttons");
+                        if (pIniSut.KeyExists(Convert.ToString(iButton), "Buttons"))
+                            sButtonId = pIniSut.Read(Convert.ToString(iButton), "Buttons");
                         else
                             sendTemp2sut("# " + Convert.ToString(iButton) + " unbelegt !",800);
                     }
@@ -1350,9 +1350,9 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
                             if (DALTEDOR.Global.global.Instance.m_mPosList.ContainsKey(sButtonId))
                             {
                                 {
-                                    Item pEvent = DALTEDOR.Global.global.Instance.m_mPosList[sButtonId];
+                                    Item pPreset = DALTEDOR.Global.global.Instance.m_mPosList[sButtonId];
                                     Message message = new Message(MessageId.Control.TriggerCommand);
-                                    EnvironmentManager.Instance.SendMessage(message, pEvent.FQID);
+                                    EnvironmentManager.Instance.SendMessage(message, pPreset.FQID);
 
 
                                     int iViewField = 0; // aktiven View im Layout ermitteln

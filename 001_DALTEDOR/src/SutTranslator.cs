@@ -415,13 +415,13 @@ namespace DALTEDOR
 
                                     vspeed = ergebnis.Item1;
 
-                                    int client_tilt = Global.@global.Instance.MaxSpeed;
+                                    int iClientMaxSpeed = Global.@global.Instance.MaxSpeed;
                                     // Levels are capped at MaxSpeed before they are scaled against
                                     // DefinedMaxSpeed. With DefinedMaxSpeed 7 and level 5, a pan
                                     // of 1 becomes 5/7 ≈ 0.71. A DefinedMaxSpeed of 0 would turn
                                     // the value into NaN or infinity.
-                                    if (hspeed > client_tilt) hspeed = client_tilt;
-                                    if (vspeed > client_tilt) vspeed = client_tilt;
+                                    if (hspeed > iClientMaxSpeed) hspeed = iClientMaxSpeed;
+                                    if (vspeed > iClientMaxSpeed) vspeed = iClientMaxSpeed;
 
                                     Pan1 = Pan1 / maxspeed * hspeed;
                                     Tilt1 = Tilt1 / maxspeed * vspeed;
@@ -474,11 +474,11 @@ namespace DALTEDOR
                         }
                     }
                 }
-                catch (Exception eingabe)
+                catch (Exception ex)
                 {
                     // Any failure is shown as a blocking dialog. It does not reach the datagram
                     // loop.
-                    MessageBox.Show("Error in variable speed PTZ <-  " + eingabe.ToString());
+                    MessageBox.Show("Error in variable speed PTZ <-  " + ex.ToString());
                 }
             }
         }
@@ -500,11 +500,11 @@ namespace DALTEDOR
             bool flag = false;
             int ergebnisnummerweise = 0;
             //finde herraus an welcher Position die Ziffer beginnt
-            foreach (char ergebnis in eingabe)
+            foreach (char zeichen in eingabe)
             {
-                if (ergebnis >= '0' && ergebnis <= '9')
+                if (zeichen >= '0' && zeichen <= '9')
                 {
-                    nummerweise += ergebnis;
+                    nummerweise += zeichen;
                     flag = true;
                     counter += 1;
                 }

@@ -380,12 +380,12 @@ namespace DALTEDOR
         /// </summary>
         Collection<object> SendMessageOnUiThread(VideoOS.Platform.Messaging.Message message)
         {
-            Collection<object> Item = null;
+            Collection<object> result = null;
             ClientControl.Instance.CallOnUiThread(delegate {
-                Item = EnvironmentManager.Instance.SendMessage(message);
+                result = EnvironmentManager.Instance.SendMessage(message);
             });
 
-            return Item;
+            return result;
         }
     }
 

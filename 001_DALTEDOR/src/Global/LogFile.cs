@@ -177,9 +177,9 @@ namespace DALTEDOR.Global
             try
             {
                 // The timestamp is taken when the line is queued, not when the thread writes it.
-                string tt = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
+                string sTimestamp = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
                 m_pQueueMutex.WaitOne();
-                m_lQueue.Add(tt + " - " + msg);
+                m_lQueue.Add(sTimestamp + " - " + msg);
                 m_pQueueMutex.ReleaseMutex();
 
             }
@@ -231,14 +231,14 @@ namespace DALTEDOR.Global
             // The mask matches exactly fourteen characters between the dots, the width of the
             // timestamp. Sorting by name is therefore sorting by age.
             string filemask = sOnlyLogFile + ".??????????????.log";
-            string[] dirs = Directory.GetFiles(sLogPath, filemask);
+            string[] files = Directory.GetFiles(sLogPath, filemask);
 
-            Array.Sort(dirs);
-            if ((iLogFileCount - 1) < dirs.Length)
+            Array.Sort(files);
+            if ((iLogFileCount - 1) < files.Length)
             {
-                for (int i = 0; i <= (dirs.Length - Math.Max(iLogFileCount, 1)); i++)
+                for (int i = 0; i <= (files.Length - Math.Max(iLogFileCount, 1)); i++)
                 {
-                    string sorg = dirs[i];
+                    string sorg = files[i];
                     File.Delete(sorg);
                 }
             }
