@@ -12,11 +12,11 @@ namespace DALTEDOR
     /// </summary>
     public class LsSidePanelUserControl : SidePanelUserControl
     {
-        private TextBox textBox1;
-        private CheckBox checkBox1;
-        private Label label1;
+        private TextBox tbPort;
+        private CheckBox cbLsEnabled;
+        private Label lblPort;
         private CheckBox cbSUT;
-        Button button1;
+        Button btnWindowPositions;
         IniFile m_pIniLs = null;
         private System.ComponentModel.IContainer components = null;
 
@@ -29,7 +29,7 @@ namespace DALTEDOR
                 if (m_pIniLs != null)
                 {
                     if (m_pIniLs.KeyExists("ListeningPort", "LogicServer"))
-                        textBox1.Text = m_pIniLs.Read("Listeningport", "LogicServer");
+                        tbPort.Text = m_pIniLs.Read("Listeningport", "LogicServer");
                     if (m_pIniLs.KeyExists("Enabled", "LogicServer"))
                     {
                         // Convert.ToBoolean accepts only "True" or "False", ignoring case. Any
@@ -38,18 +38,18 @@ namespace DALTEDOR
                         Boolean bEnabled = Convert.ToBoolean(m_pIniLs.Read("Enabled", "LogicServer"));
                         if (bEnabled)
                         {
-                            // This raises checkBox1_CheckedChanged only when the value changes,
+                            // This raises cbLsEnabled_CheckedChanged only when the value changes,
                             // which writes the same flag back to the file.
-                            checkBox1.Checked = true;
-                            textBox1.Visible = true;
-                            label1.Visible = true;
+                            cbLsEnabled.Checked = true;
+                            tbPort.Visible = true;
+                            lblPort.Visible = true;
 
                         }
                         else
                         {
-                            checkBox1.Checked = false;
-                            textBox1.Visible = false;
-                            label1.Visible = false;
+                            cbLsEnabled.Checked = false;
+                            tbPort.Visible = false;
+                            lblPort.Visible = false;
 
                         }
                     }
@@ -73,52 +73,52 @@ namespace DALTEDOR
             }
         }
     
-        private void textBox1_TextChanged(object sender, EventArgs e)
+        private void tbPort_TextChanged(object sender, EventArgs e)
         {
             if (m_pIniLs != null)
             {
-                char[] qq = { ' ' };
+                char[] trimChars = { ' ' };
 
                 // Only spaces are trimmed; tabs and newlines stay, and the text is stored without
                 // checking that it is a number.
-                m_pIniLs.Write("ListeningPort", textBox1.Text.Trim(qq), "LogicServer"); // write the string and delete the whitespace                
+                m_pIniLs.Write("ListeningPort", tbPort.Text.Trim(trimChars), "LogicServer"); // write the string and delete the whitespace                
             }
         }
 
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void cbLsEnabled_CheckedChanged(object sender, EventArgs e)
         {
             if (m_pIniLs != null)
             {
-                Boolean bChecked = checkBox1.Checked;
+                Boolean bChecked = cbLsEnabled.Checked;
                 // Convert.ToString gives "True" or "False", the form the constructor parses back.
                 m_pIniLs.Write("Enabled", Convert.ToString(bChecked),"LogicServer");
                 if (bChecked)
                 {
-                    textBox1.Visible = true;
-                    label1.Visible = true;
+                    tbPort.Visible = true;
+                    lblPort.Visible = true;
 
                 }
                 else
                 {
-                    textBox1.Visible = false;
-                    label1.Visible = false;
+                    tbPort.Visible = false;
+                    lblPort.Visible = false;
                 }
             }
 
         }
 
-        private void label1_Click(object sender, EventArgs e)
+        private void lblPort_Click(object sender, EventArgs e)
         {
 
         }
 
-        private void checkBox2_CheckedChanged(object sender, EventArgs e)
+        private void cbSUT_CheckedChanged(object sender, EventArgs e)
         {
             m_pIniLs.Write("Enabled", Convert.ToString(cbSUT.Checked), "SUT");                
 
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnWindowPositions_Click(object sender, EventArgs e)
         {
             // send client desired fix windows positions
             if (!Global.@global.Instance.bStartMatrix)
@@ -177,45 +177,45 @@ namespace DALTEDOR
         /// </summary>
         private void InitializeComponent()
         {
-            textBox1 = new TextBox();
-            checkBox1 = new CheckBox();
-            label1 = new Label();
+            tbPort = new TextBox();
+            cbLsEnabled = new CheckBox();
+            lblPort = new Label();
             cbSUT = new CheckBox();
-            button1 = new Button();
+            btnWindowPositions = new Button();
             SuspendLayout();
             // 
-            // textBox1
+            // tbPort
             // 
-            textBox1.Enabled = false;
-            textBox1.Location = new System.Drawing.Point(47, 1);
-            textBox1.Name = "textBox1";
-            textBox1.Size = new System.Drawing.Size(66, 20);
-            textBox1.TabIndex = 0;
-            textBox1.Visible = false;
-            textBox1.TextChanged += textBox1_TextChanged;
+            tbPort.Enabled = false;
+            tbPort.Location = new System.Drawing.Point(47, 1);
+            tbPort.Name = "tbPort";
+            tbPort.Size = new System.Drawing.Size(66, 20);
+            tbPort.TabIndex = 0;
+            tbPort.Visible = false;
+            tbPort.TextChanged += tbPort_TextChanged;
             // 
-            // checkBox1
+            // cbLsEnabled
             // 
-            checkBox1.AutoSize = true;
-            checkBox1.Enabled = false;
-            checkBox1.Location = new System.Drawing.Point(4, 4);
-            checkBox1.Name = "checkBox1";
-            checkBox1.Size = new System.Drawing.Size(15, 14);
-            checkBox1.TabIndex = 1;
-            checkBox1.UseVisualStyleBackColor = true;
-            checkBox1.CheckedChanged += checkBox1_CheckedChanged;
+            cbLsEnabled.AutoSize = true;
+            cbLsEnabled.Enabled = false;
+            cbLsEnabled.Location = new System.Drawing.Point(4, 4);
+            cbLsEnabled.Name = "cbLsEnabled";
+            cbLsEnabled.Size = new System.Drawing.Size(15, 14);
+            cbLsEnabled.TabIndex = 1;
+            cbLsEnabled.UseVisualStyleBackColor = true;
+            cbLsEnabled.CheckedChanged += cbLsEnabled_CheckedChanged;
             // 
-            // label1
+            // lblPort
             // 
-            label1.AutoSize = true;
-            label1.Location = new System.Drawing.Point(17, 4);
-            label1.Name = "label1";
-            label1.Size = new System.Drawing.Size(29, 13);
-            label1.TabIndex = 2;
-            label1.Text = "Port:";
-            label1.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
-            label1.Visible = false;
-            label1.Click += label1_Click;
+            lblPort.AutoSize = true;
+            lblPort.Location = new System.Drawing.Point(17, 4);
+            lblPort.Name = "lblPort";
+            lblPort.Size = new System.Drawing.Size(29, 13);
+            lblPort.TabIndex = 2;
+            lblPort.Text = "Port:";
+            lblPort.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            lblPort.Visible = false;
+            lblPort.Click += lblPort_Click;
             // 
             // cbSUT
             // 
@@ -227,26 +227,26 @@ namespace DALTEDOR
             cbSUT.TabIndex = 5;
             cbSUT.Text = "SUT50";
             cbSUT.UseVisualStyleBackColor = true;
-            cbSUT.CheckedChanged += checkBox2_CheckedChanged;
+            cbSUT.CheckedChanged += cbSUT_CheckedChanged;
             // 
-            // button1
+            // btnWindowPositions
             // 
-            button1.Location = new System.Drawing.Point(0, 20);
-            button1.Name = "button1";
-            button1.Size = new System.Drawing.Size(276, 23);
-            button1.TabIndex = 6;
-            button1.Text = "Fensterpositionen zurueckschreiben";
-            button1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
-            button1.UseVisualStyleBackColor = true;
-            button1.Click += button1_Click;
+            btnWindowPositions.Location = new System.Drawing.Point(0, 20);
+            btnWindowPositions.Name = "btnWindowPositions";
+            btnWindowPositions.Size = new System.Drawing.Size(276, 23);
+            btnWindowPositions.TabIndex = 6;
+            btnWindowPositions.Text = "Fensterpositionen zurueckschreiben";
+            btnWindowPositions.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            btnWindowPositions.UseVisualStyleBackColor = true;
+            btnWindowPositions.Click += btnWindowPositions_Click;
             // 
             // LsSidePanelUserControl
             // 
-            Controls.Add(button1);
+            Controls.Add(btnWindowPositions);
             Controls.Add(cbSUT);
-            Controls.Add(label1);
-            Controls.Add(checkBox1);
-            Controls.Add(textBox1);
+            Controls.Add(lblPort);
+            Controls.Add(cbLsEnabled);
+            Controls.Add(tbPort);
             Name = "LsSidePanelUserControl";
             Size = new System.Drawing.Size(360, 43);
             ResumeLayout(false);

@@ -96,7 +96,7 @@ namespace DALTEDOR.source.SUT
             this.pbPosition.TabIndex = 2;
             this.pbPosition.Text = "Positionen";
             this.pbPosition.UseVisualStyleBackColor = true;
-            this.pbPosition.Click += new System.EventHandler(this.button1_Click);
+            this.pbPosition.Click += new System.EventHandler(this.pbPosition_Click);
 
             this.pbMax.Location = new System.Drawing.Point(12, 74);
             this.pbMax.Name = "pbMax";
@@ -104,7 +104,7 @@ namespace DALTEDOR.source.SUT
             this.pbMax.TabIndex = 4;
             this.pbMax.Text = "Kachel max.";
             this.pbMax.UseVisualStyleBackColor = true;
-            this.pbMax.Click += new System.EventHandler(this.button1_Click_1);
+            this.pbMax.Click += new System.EventHandler(this.pbMax_Click);
             // 
             // pbNorm
             // 

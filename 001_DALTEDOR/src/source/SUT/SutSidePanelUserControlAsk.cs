@@ -27,7 +27,7 @@ namespace DALTEDOR.source.SUT
             this.Close();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void pbPosition_Click(object sender, EventArgs e)
         {
             m_uc.setSelect(3);
             this.Close();
@@ -38,7 +38,7 @@ namespace DALTEDOR.source.SUT
             this.Close();
         }
 
-        private void button1_Click_1(object sender, EventArgs e)
+        private void pbMax_Click(object sender, EventArgs e)
         {
             m_uc.setSelect(4);
             this.Close();
