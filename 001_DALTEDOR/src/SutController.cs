@@ -73,7 +73,7 @@ namespace DALTEDOR
         private TimerCallback m_fPosTimerFunction = null;
 
         private bool bWaitForPos = false;
-        private bool bbForceHomePos = false;
+        private bool bForceHomePos = false;
 
         // for alarms ...
         Dictionary<string, VideoOS.Platform.Data.Alarm> m_hId2Alarm = new Dictionary<string, VideoOS.Platform.Data.Alarm>();
@@ -709,7 +709,7 @@ namespace DALTEDOR
             }
             else
             {
-                if (m_iEingabe == 0 && !bbForceHomePos)
+                if (m_iEingabe == 0 && !bForceHomePos)
                 {
                     bWaitForPos = true;
                     m_pPosTimer = new System.Threading.Timer(_ =>
@@ -721,7 +721,7 @@ namespace DALTEDOR
                 }
                 else
                 {
-                    bbForceHomePos = false;
+                    bForceHomePos = false;
 
                     bool bGotPos = false;
                     VideoOS.Platform.Item pCurrentCamera = DALTEDOR.Global.global.Instance.m_pCurrentCamera;
@@ -2094,7 +2094,7 @@ VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
                 bWaitForPos = false;
             }
 
-            bbForceHomePos = true;
+            bForceHomePos = true;
 
             prPtzPos();
         }
