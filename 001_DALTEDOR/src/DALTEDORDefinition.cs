@@ -377,11 +377,11 @@ namespace DALTEDOR
                 // The keys of m_mGlobalCameraList are the position numbers from cameras.ini, so
                 // iDark names a camera by its position. The ObjectId of the camera at that
                 // position is stored as m_sDarkCamera.
-                foreach (KeyValuePair<string, Item> tmpKeyValue2 in global.Instance.m_mGlobalCameraList)
+                foreach (KeyValuePair<string, Item> tmpKeyValue in global.Instance.m_mGlobalCameraList)
                 {
-                    if (tmpKeyValue2.Key == global.Instance.iDark.ToString())
+                    if (tmpKeyValue.Key == global.Instance.iDark.ToString())
                     {
-                        global.Instance.m_sDarkCamera = tmpKeyValue2.Value.FQID.ObjectId.ToString();
+                        global.Instance.m_sDarkCamera = tmpKeyValue.Value.FQID.ObjectId.ToString();
                     }
                 }
             }
@@ -679,15 +679,15 @@ namespace DALTEDOR
                 // m_mGlobalCameraList. The dropdown order therefore follows the numbers in the
                 // file, not the order in which the server returns cameras. Positions above 9999
                 // are ignored.
-                for (int i4 = 1; i4 <= 9999; i4++)
+                for (int iPosition = 1; iPosition <= 9999; iPosition++)
                 {
 
-                    if (iniFileCam.KeyExists("" + i4.ToString(), "Cameras"))
+                    if (iniFileCam.KeyExists("" + iPosition.ToString(), "Cameras"))
                     {
                         // Entries in cameras.ini have the form "<ObjectId>_<Name>". Only the text
                         // before the first '_' is used as the camera id. Split always returns at
                         // least one element, so keysArray[0] exists.
-                        string[] keysArray = iniFileCam.Read(i4.ToString(), "Cameras").Split('_');
+                        string[] keysArray = iniFileCam.Read(iPosition.ToString(), "Cameras").Split('_');
 
                         if (keysArray.Length > 0)
                             sCamera = keysArray[0];
@@ -699,7 +699,7 @@ namespace DALTEDOR
                                 // Add throws if the same position key is added twice. This can
                                 // happen when two cameras share an ObjectId string, and the
                                 // exception would end the loop through the outer catch.
-                                global.Instance.m_mGlobalCameraList.Add(i4.ToString(), iter.Value);
+                                global.Instance.m_mGlobalCameraList.Add(iPosition.ToString(), iter.Value);
 
                                 //Post Position if no Ini File exists
                                 //**************************************
@@ -757,17 +757,17 @@ namespace DALTEDOR
                 if (!iniFilePresets.KeyExists("OK", "Positions"))
                 {
                     iniFilePresets.Write("OK", "true", "Positions");
-                    for (int i3 = 1; i3 <= 9999; i3++)
+                    for (int iPosition = 1; iPosition <= 9999; iPosition++)
                     {
 
-                        if (iniFileCam.KeyExists("" + i3.ToString(), "Cameras"))
+                        if (iniFileCam.KeyExists("" + iPosition.ToString(), "Cameras"))
                         {
-                            string sCam2 = "";
-                            string[] keysArray = iniFileCam.Read(i3.ToString(), "Cameras").Split('_');
+                            string sCameraId = "";
+                            string[] keysArray = iniFileCam.Read(iPosition.ToString(), "Cameras").Split('_');
                             if (keysArray.Length > 0)
-                                sCam2 = keysArray[0];
+                                sCameraId = keysArray[0];
 
-                            int ix = 1;
+                            int iPreset = 1;
                             // Every collected preset is scanned. Those whose key prefix matches
                             // the camera id from cameras.ini are written under section
                             // "Kamera<position>" with their own counter starting at 1. Example:
@@ -775,16 +775,16 @@ namespace DALTEDOR
                             // values "<preset name>_<id>_1" and "<preset name>_<id>_2".
                             foreach (KeyValuePair<string, Item> tmpKeyValue in global.Instance.m_mPtzPosList)
                             {
-                                string[] keysArray2 = tmpKeyValue.Key.Split('_');
-                                string sCam1 = "";
-                                if (keysArray2.Length > 0)
-                                    sCam1 = keysArray2[0];
+                                string[] presetKeyArray = tmpKeyValue.Key.Split('_');
+                                string sPresetCameraId = "";
+                                if (presetKeyArray.Length > 0)
+                                    sPresetCameraId = presetKeyArray[0];
 
-                                if (sCam1 == sCam2)
+                                if (sPresetCameraId == sCameraId)
                                 {
-                                    iniFilePresets.Write(ix.ToString(), tmpKeyValue.Value.Name + "_" + tmpKeyValue.Key, "Kamera" + i3.ToString());
+                                    iniFilePresets.Write(iPreset.ToString(), tmpKeyValue.Value.Name + "_" + tmpKeyValue.Key, "Kamera" + iPosition.ToString());
 
-                                    ix++;
+                                    iPreset++;
                                 }
 
                             }
