@@ -112,31 +112,31 @@ namespace MibeTo.Global
         /// These defaults apply until set: 4 views, and 5 each for pre and post duration. The
         /// fields are static, so every access through Instance shares them.
         /// </summary>
-        private static int m_bAlarmViewViews = 4;
-        private static int m_bAlarmViewPostDuration = 5;
-        private static int m_bAlarmViewPreDuration = 5;
+        private static int m_iAlarmViewViews = 4;
+        private static int m_iAlarmViewPostDuration = 5;
+        private static int m_iAlarmViewPreDuration = 5;
         private static bool m_bAlarmViewEnabled = true;
         private static bool m_bAlarmViewFollows = true;
         public static System.Drawing.Rectangle m_rectAlarmViewWin = default(System.Drawing.Rectangle);
 
         public int AlarmViewViews
         {
-            get { return m_bAlarmViewViews; }
-            set { m_bAlarmViewViews = value; }
+            get { return m_iAlarmViewViews; }
+            set { m_iAlarmViewViews = value; }
         }
 
         //Alarmviedwer: Länge der Postaufnahme
         public int AlarmViewPostDuration
         {
-            get { return m_bAlarmViewPostDuration; }
-            set { m_bAlarmViewPostDuration = value; }
+            get { return m_iAlarmViewPostDuration; }
+            set { m_iAlarmViewPostDuration = value; }
         }
 
         //Alarmviedwer: Länge der Preaufnahme
         public int AlarmViewPreDuration
         {
-            get { return m_bAlarmViewPreDuration; }
-            set { m_bAlarmViewPreDuration = value; }
+            get { return m_iAlarmViewPreDuration; }
+            set { m_iAlarmViewPreDuration = value; }
         }
 
         //Alarmviewer nur mit Tastendruck
