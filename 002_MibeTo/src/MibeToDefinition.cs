@@ -99,7 +99,7 @@ namespace MibeTo
             public string sShowAlertCam;
         }
 
-        private System.Windows.Forms.UserControl _treeNodeInofUserControl;
+        private System.Windows.Forms.UserControl _treeNodeInfoUserControl;
 		
         /// <summary>
         /// The finalizer runs shutdown as a last resort. It may run on the finalizer thread, where
@@ -169,21 +169,21 @@ namespace MibeTo
 		        // Follows is written back on every startup and never read, so a hand-edited value
 		        // is replaced at the next start.
 		        m_pIniDaltedor.Write("Follows", Global.global.Instance.AlarmViewFollows.ToString(), "AlarmView");
-		        string	sGeometyrDefault = "50,50,600,400";	// default width and height
-		        System.Text.RegularExpressions.Match m	= System.Text.RegularExpressions.Regex.Match(sGeometyrDefault, @"(\d+),\s*(\d+),\s*(\d+),(\d+)");
+		        string	sGeometryDefault = "50,50,600,400";	// default width and height
+		        System.Text.RegularExpressions.Match m	= System.Text.RegularExpressions.Regex.Match(sGeometryDefault, @"(\d+),\s*(\d+),\s*(\d+),(\d+)");
 		        // Parsing the default through the same pattern gives ARect its starting value
 		        // before the INI entry is read.
 		        System.Drawing.Rectangle	ARect = new Rectangle(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value), int.Parse(m.Groups[4].Value) );
-		        string	sGeometyr	= sGeometyrDefault;
-		        if(m_pIniDaltedor.KeyExists("Geometry","AlarmView"))  sGeometyr = m_pIniDaltedor.Read("Geometry","AlarmView"); else m_pIniDaltedor.Write("Geometry", sGeometyr, "AlarmView");
+		        string	sGeometry	= sGeometryDefault;
+		        if(m_pIniDaltedor.KeyExists("Geometry","AlarmView"))  sGeometry = m_pIniDaltedor.Read("Geometry","AlarmView"); else m_pIniDaltedor.Write("Geometry", sGeometry, "AlarmView");
 		        // Unlike the default pattern, this one accepts minus signs, and only the first
 		        // three separators allow spaces, so "1,2,3, 4" does not match.
-		        m	= System.Text.RegularExpressions.Regex.Match(sGeometyr, @"(-?\d+),\s*(-?\d+),\s*(-?\d+),(-?\d+)");
+		        m	= System.Text.RegularExpressions.Regex.Match(sGeometry, @"(-?\d+),\s*(-?\d+),\s*(-?\d+),(-?\d+)");
 		        // Only a Geometry string with at least four integers replaces the default
 		        // 50,50,600,400; "10,-20,800,600" gives a rectangle at x 10, y -20, 800 wide and
 		        // 600 high, so a negative offset can place the window on a monitor left of or
 		        // above the primary one.
-		        if(m.Groups.Count > 4)	ARect = new Rectangle(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value), int.Parse(m.Groups[4].Value) ); else m_pIniDaltedor.Write("Geometry", sGeometyrDefault, "AlarmView");
+		        if(m.Groups.Count > 4)	ARect = new Rectangle(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value), int.Parse(m.Groups[4].Value) ); else m_pIniDaltedor.Write("Geometry", sGeometryDefault, "AlarmView");
 		        Global.global.Instance.AlarmViewRect = ARect;
     		    if(m_pIniDaltedor.KeyExists("Views","AlarmView"))  Global.global.Instance.AlarmViewViews = Convert.ToInt32(m_pIniDaltedor.Read("Views","AlarmView")); else m_pIniDaltedor.Write("Views", Global.global.Instance.AlarmViewViews.ToString(), "AlarmView");
 		        if(m_pIniDaltedor.KeyExists("PreDuration","AlarmView")) Global.global.Instance.AlarmViewPreDuration = Convert.ToInt32(m_pIniDaltedor.Read("PreDuration","AlarmView")); else m_pIniDaltedor.Write("PreDuration", Global.global.Instance.AlarmViewPreDuration.ToString(), "AlarmView");
@@ -374,8 +374,8 @@ namespace MibeTo
 		
 		public override System.Windows.Forms.UserControl GenerateUserControl()
         {
-			_treeNodeInofUserControl = new HelpPage();
-			return _treeNodeInofUserControl;
+			_treeNodeInfoUserControl = new HelpPage();
+			return _treeNodeInfoUserControl;
         }
 
 		public override bool UserControlFillEntirePanel
@@ -442,8 +442,8 @@ namespace MibeTo
         /// </summary>
         object DaltedorLSalarmViewerMessageHandler(VideoOS.Platform.Messaging.Message message, FQID dest, FQID source)
         {	// test values for window
-        	string	sGeometyrDefault = "50,50,600,400";	// default width and height
-	        System.Text.RegularExpressions.Match m	= System.Text.RegularExpressions.Regex.Match(sGeometyrDefault, @"(\d+),\s*(\d+),\s*(\d+),(\d+)");
+        	string	sGeometryDefault = "50,50,600,400";	// default width and height
+	        System.Text.RegularExpressions.Match m	= System.Text.RegularExpressions.Regex.Match(sGeometryDefault, @"(\d+),\s*(\d+),\s*(\d+),(\d+)");
 
         	if(!Global.global.Instance.bLsEnabled )  return null;
 
@@ -471,8 +471,8 @@ namespace MibeTo
 					// without a restart. An entry that does not match keeps the last rectangle.
 					if(m_pIniDaltedor.KeyExists("Geometry","AlarmView")) 
 					{
-						string	sGeometyr	= m_pIniDaltedor.Read("Geometry","AlarmView");
-				        m	= System.Text.RegularExpressions.Regex.Match(sGeometyr, @"(-?\d+),\s*(-?\d+),\s*(-?\d+),(-?\d+)");
+						string	sGeometry	= m_pIniDaltedor.Read("Geometry","AlarmView");
+				        m	= System.Text.RegularExpressions.Regex.Match(sGeometry, @"(-?\d+),\s*(-?\d+),\s*(-?\d+),(-?\d+)");
 				        if(m.Groups.Count > 4)
 						{
 							int p_x = Int32.Parse(m.Groups[1].Value);
