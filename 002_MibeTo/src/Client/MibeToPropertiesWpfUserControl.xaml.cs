@@ -33,7 +33,7 @@ namespace MibeTo.Client
             // Initial content of properties
             if (_viewItemManager.ConfigItems != null)
             {
-                FillContent(_viewItemManager.ConfigItems, _viewItemManager.SomeId);
+                FillContent(_viewItemManager.ConfigItems, _viewItemManager.SelectedId);
             }
         }
 
@@ -65,9 +65,9 @@ namespace MibeTo.Client
         private void comboBoxID_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // SelectionChanged also fires when Items.Clear empties the list, so the null check
-            // keeps SomeId unchanged in that case.
+            // keeps SelectedId unchanged in that case.
             if (comboBoxID.SelectedItem != null)
-                _viewItemManager.SomeId = ((ComboBoxNode)comboBoxID.SelectedItem).Item.FQID.ObjectId;
+                _viewItemManager.SelectedId = ((ComboBoxNode)comboBoxID.SelectedItem).Item.FQID.ObjectId;
         }
     }
 

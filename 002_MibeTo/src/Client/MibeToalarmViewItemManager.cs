@@ -9,8 +9,8 @@ namespace MibeTo.Client
 {
     public class MibeToalarmViewItemManager : VideoOS.Platform.Client.ViewItemManager
     {
-        private Guid _someid;
-        private string _someName;
+        private Guid _selectedId;
+        private string _selectedName;
         private Item _selectedCamera;
         private List<Item> _config;
 
@@ -34,16 +34,16 @@ namespace MibeTo.Client
                 properties[key] = GetProperty(key);
             }
 
-            string tempString = GetProperty("SelectedGUID");
+            string selectedGuid = GetProperty("SelectedGUID");
 
             _config = Configuration.Instance.GetItemConfigurations(MibeToDefinition.MibeToalarmPluginId, null, MibeToDefinition.MibeToalarmKind);
 
-            // Without item configurations the stored GUID is not restored and SomeId stays
+            // Without item configurations the stored GUID is not restored and SelectedId stays
             // Guid.Empty.
-            if (tempString != null && _config != null)
+            if (selectedGuid != null && _config != null)
             {
                 // The setter also writes the property back and saves, so loading triggers a save.
-                SomeId = new Guid(tempString);
+                SelectedId = new Guid(selectedGuid);
             }
         }
 
@@ -74,22 +74,22 @@ namespace MibeTo.Client
             }
         }
 
-        public Guid SomeId
+        public Guid SelectedId
         {
-            get { return _someid; }
+            get { return _selectedId; }
             set
             {
-                _someid = value;
-                SetProperty("SelectedGUID", _someid.ToString());
+                _selectedId = value;
+                SetProperty("SelectedGUID", _selectedId.ToString());
                 if (_config != null)
                 {
                     foreach (Item item in _config)
                     {
                         // When several items share the id, the last match sets the name; with no
                         // match the previous name remains.
-                        if (item.FQID.ObjectId == _someid)
+                        if (item.FQID.ObjectId == _selectedId)
                         {
-                            SomeName = item.Name;
+                            SelectedName = item.Name;
                         }
                     }
                 }
@@ -97,10 +97,10 @@ namespace MibeTo.Client
             }
         }
 
-        public string SomeName
+        public string SelectedName
         {
-            get { return _someName; }
-            set { _someName = value; }
+            get { return _selectedName; }
+            set { _selectedName = value; }
         }
     }
 }
