@@ -302,7 +302,7 @@ namespace MibeTo
                 String sMessage = alarm.EventHeader.Message;
 
                 // This holds the event header name, which is passed on as AlarmName.
-                String sEventTimestamp = alarm.EventHeader.Name;
+                String sEventName = alarm.EventHeader.Name;
                 String sEventMessage = alarm.EventHeader.Message;
 
                 int dwState = alarm.State;
@@ -336,7 +336,7 @@ namespace MibeTo
                 // These use the current culture's format, so whatever reads Start, Event and Stop
                 // must parse with the same culture.
                 string sStartTimestamp = dtStartTimestamp.ToString();
-                string sEventTimestampN = dtEventTimestamp.ToString();
+                string sEventTimestamp = dtEventTimestamp.ToString();
                 string sStopTimestamp = dtStopTimestamp.ToString();
 
                 // The plugin instances are created once per cell count and reused for every later
@@ -357,7 +357,7 @@ namespace MibeTo
                         Trace.WriteLine(">>>>>>>>>>>>>>>> showWindow() " + Thread.CurrentThread.ManagedThreadId);
 
                         m_ViewAndLayoutItemActual.InsertViewItemPlugin(i, m_arMibeToalarmViewItemPlugins[i],
-                            new Dictionary<String, String> { { "CameraId", sCameraId }, { "CameraName", sCameraName }, { "AlarmName", sEventTimestamp }, { "AlarmMsg", sEventMessage }, { "Start", sStartTimestamp }, { "Event", sEventTimestampN }, { "Stop", sStopTimestamp }, { "Color", m_saColor[i] }, { "Caption", m_saCaption[i] }, { "Field", i.ToString()+"_"+  noOfViewItems } });
+                            new Dictionary<String, String> { { "CameraId", sCameraId }, { "CameraName", sCameraName }, { "AlarmName", sEventName }, { "AlarmMsg", sEventMessage }, { "Start", sStartTimestamp }, { "Event", sEventTimestamp }, { "Stop", sStopTimestamp }, { "Color", m_saColor[i] }, { "Caption", m_saCaption[i] }, { "Field", i.ToString()+"_"+  noOfViewItems } });
                     }
                 }
                     commandData2.View = m_ViewAndLayoutItemActual.FQID;
