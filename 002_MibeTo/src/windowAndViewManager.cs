@@ -211,11 +211,11 @@ namespace MibeTo
             string kName = "((AlarmView))";
             // Ensures the default "((AlarmView))" entry exists before building.
             if (m_dAlarmViewViews.Count == 0) addAlarmViewWindow(kName, Global.global.Instance.AlarmViewRect); 
-            foreach (string saName in m_dAlarmViewViews.Keys)
+            foreach (string sName in m_dAlarmViewViews.Keys)
             {
                 // Every registered view is built with the rectangle stored under kName, not under
                 // its own name; addAlarmViewWindow puts one there.
-                m_dAlarmViewViews[saName].buildWindow(m_mWindowsRects[kName], "Alarm-Ansicht mit Sequenzen", 5, 5);
+                m_dAlarmViewViews[sName].buildWindow(m_mWindowsRects[kName], "Alarm-Ansicht mit Sequenzen", 5, 5);
             }
         }
 
@@ -225,8 +225,8 @@ namespace MibeTo
             Trace.WriteLine(">>>>>>>>>>>> clearAlarmViewWindow() " + Thread.CurrentThread.ManagedThreadId);
             string kName = "((AlarmView))";
             if (m_dAlarmViewViews.Count == 0) addAlarmViewWindow(kName, Global.global.Instance.AlarmViewRect); 
-                foreach (string saName in m_dAlarmViewViews.Keys)
-                    m_dAlarmViewViews[saName].clearWindow(m_mWindowsRects[kName], "Alarm-Ansicht mit Sequenzen", 5, 5);
+                foreach (string sName in m_dAlarmViewViews.Keys)
+                    m_dAlarmViewViews[sName].clearWindow(m_mWindowsRects[kName], "Alarm-Ansicht mit Sequenzen", 5, 5);
         }
 
 
@@ -245,9 +245,9 @@ namespace MibeTo
             {
                 string kName = "((AlarmView))";
                 if (m_dAlarmViewViews.Count == 0) addAlarmViewWindow(kName, Global.global.Instance.AlarmViewRect);
-                foreach (string saName in m_dAlarmViewViews.Keys)
+                foreach (string sName in m_dAlarmViewViews.Keys)
                 {
-                    m_dAlarmViewViews[saName].buildWindow(alarm, m_mWindowsRects[kName], "Alarm-Ansicht mit Sequenzen", 0, 0);
+                    m_dAlarmViewViews[sName].buildWindow(alarm, m_mWindowsRects[kName], "Alarm-Ansicht mit Sequenzen", 0, 0);
                 }
             }
         }
@@ -264,8 +264,8 @@ namespace MibeTo
             if (m_dAlarmViewViews.Count == 0) m_saLastAlarmCameraIds = new string[0]; 
             else
             {
-                foreach (string saName in m_dAlarmViewViews.Keys)
-                    m_dAlarmViewViews[saName].closeWindow(new string[0], m_mWindowsRects[kName], ""); 
+                foreach (string sName in m_dAlarmViewViews.Keys)
+                    m_dAlarmViewViews[sName].closeWindow(new string[0], m_mWindowsRects[kName], ""); 
             }
         }
 
