@@ -504,7 +504,7 @@ namespace MibeTo
 
                     // The new floating window is opened from the first configured window.
                     Item firstWindowItem = Configuration.Instance.GetItemsByKind(Kind.Window).FirstOrDefault();
-                    Item itemZ = Global.global.Instance.m_ciGroupItemNew.GetChildren().FirstOrDefault(v => v.Name.Equals(s_WindowName));
+                    Item newViewItem = Global.global.Instance.m_ciGroupItemNew.GetChildren().FirstOrDefault(v => v.Name.Equals(s_WindowName));
 
 
                     Global.global.Instance.m_View_Camera.Clear();
@@ -516,7 +516,7 @@ namespace MibeTo
                     MultiWindowCommandData data = new MultiWindowCommandData();
                     if (screenItem != null) data.Screen = screenItem.FQID;
                     data.Window = firstWindowItem.FQID;
-                    data.View = itemZ.FQID;
+                    data.View = newViewItem.FQID;
                     data.X = iMf_xpos;
                     data.Y = iMf_ypos;
                     data.Height = iMf_height;
