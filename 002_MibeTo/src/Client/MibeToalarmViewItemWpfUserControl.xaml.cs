@@ -144,7 +144,7 @@ namespace MibeTo.Client
             String sCaption = "";
             String sAlarm = "";
             String sAlarmMsg = "";
-            String Color = "Black";
+            String sColor = "Black";
             String sCameraName = "";
 
             DateTime dtJetzt = DateTime.Now;
@@ -175,7 +175,7 @@ namespace MibeTo.Client
             if (_viewItemManager.properties.ContainsKey("CameraName")) sCameraName = _viewItemManager.properties["CameraName"];
 
             if (_viewItemManager.properties.ContainsKey("Caption")) sCaption = _viewItemManager.properties["Caption"];
-            if (_viewItemManager.properties.ContainsKey("Color")) Color = _viewItemManager.properties["Color"];
+            if (_viewItemManager.properties.ContainsKey("Color")) sColor = _viewItemManager.properties["Color"];
 
             if (_viewItemManager.properties.ContainsKey("Start")) svonzeit = _viewItemManager.properties["Start"];
             if (_viewItemManager.properties.ContainsKey("Event")) sEreigniss = _viewItemManager.properties["Event"];
@@ -194,14 +194,14 @@ namespace MibeTo.Client
                 biszeit = DateTime.Parse(sbiszeit);
             }
             catch (Exception e) { }
-            if (Color.Count() < 6) Color = "0xFF000000";
-            if (!Color.ToLower().StartsWith("0x")) Color = "0x" + Color;
+            if (sColor.Count() < 6) sColor = "0xFF000000";
+            if (!sColor.ToLower().StartsWith("0x")) sColor = "0x" + sColor;
             // Colour strings are normalised to an 8-digit ARGB hex value: fewer than 6 characters
             // falls back to opaque black, a missing "0x" is prepended, and anything still shorter
             // than 10 characters keeps its last 6 digits behind an opaque "FF" alpha. Example:
             // "336699" becomes "0xFF336699".
-            if (Color.Count() < 10) Color = "0xFF" + Color.Substring(Color.Length-6);
-            sysColor = System.Drawing.Color.FromArgb(Convert.ToInt32(Color, 16));
+            if (sColor.Count() < 10) sColor = "0xFF" + sColor.Substring(sColor.Length-6);
+            sysColor = System.Drawing.Color.FromArgb(Convert.ToInt32(sColor, 16));
             mediaColor = System.Windows.Media.Color.FromArgb(sysColor.A, sysColor.R, sysColor.G, sysColor.B);
 
             textblockOFview.Background = new System.Windows.Media.SolidColorBrush(mediaColor);
