@@ -157,7 +157,7 @@ namespace MibeTo.Client
 
             double d1, d2;
 
-            TimeSpan z;
+            TimeSpan tsSequence;
 
             // ######################################################
             // Eigenschaften der Voransicht.
@@ -335,11 +335,11 @@ namespace MibeTo.Client
             _playbackWpfUserControl.Visibility = Visibility.Collapsed;
             // For header, footer and live tiles m_dtVon and m_dtBis are still default DateTime
             // values, so the span is zero.
-            z = m_dtBis - m_dtVon;
+            tsSequence = m_dtBis - m_dtVon;
             _playbackWpfUserControl.SetSequence(m_dtVon, m_dtBis);
             _playbackWpfUserControl.SelectionFromTime = m_dtVon;
             _playbackWpfUserControl.SelectionToTime = m_dtBis;
-            _playbackWpfUserControl.TimeSpan = z;
+            _playbackWpfUserControl.TimeSpan = tsSequence;
 
             // Register event listeners
             SetUpApplicationEventListeners();
