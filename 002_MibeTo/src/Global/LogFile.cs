@@ -227,9 +227,9 @@ namespace MibeTo.Global
             // Windows accepts the mixed separators.
             if (sLogPath.Substring(sLogPath.Length - 1, 1) != "/")
                 sLogPath += "/";
-            string sPath = "";
+            string sOnlyLogFile = "";
             if (sLogFile.Length > 4)
-                sPath = sLogFile.Substring(0, sLogFile.Length - 4);
+                sOnlyLogFile = sLogFile.Substring(0, sLogFile.Length - 4);
             else
                 return false;
 
@@ -238,7 +238,7 @@ namespace MibeTo.Global
             // as 20240301120000 that match the fourteen "?" in the search pattern, so sorting by
             // name also sorts by age.
             string sDate = dt.ToString("20yyMMddHHmmss") + ".log";
-            string sSearch = sPath + ".??????????????.log";
+            string sSearch = sOnlyLogFile + ".??????????????.log";
             string[] files = System.IO.Directory.GetFiles(sLogPath, sSearch);
             System.Array.Sort(files);
             if ((iLogFileCount - 1) < (files.Length))
@@ -254,7 +254,7 @@ namespace MibeTo.Global
             }
             // With a count of 0 no history copy is made and the current file is simply deleted.
             if (iLogFileCount > 0)
-                System.IO.File.Move(sLogPath + sLogFile, sLogPath + sPath + "." + sDate);
+                System.IO.File.Move(sLogPath + sLogFile, sLogPath + sOnlyLogFile + "." + sDate);
             System.IO.File.Delete(sLogPath + sLogFile);
 
             return true;
