@@ -102,7 +102,7 @@ namespace MibeTo
             // The group items live in the global singleton, so they are created once and shared by
             // every alarmView.
             if (Global.global.Instance.m_ciTempGroupItem == null)
-                Global.global.Instance.m_ciTempGroupItem = (ConfigItem)ClientControl.Instance.CreateTemporaryGroupItem("MibeTo Temporär");
+                Global.global.Instance.m_ciTempGroupItem = ClientControl.Instance.CreateTemporaryGroupItem("MibeTo Temporär");
             if (Global.global.Instance.m_ciGroupItemNew == null)
                 Global.global.Instance.m_ciGroupItemNew = Global.global.Instance.m_ciTempGroupItem.AddChild("alarm", Kind.View, FolderType.SystemDefined);
             if (!m_dLayoutViewAndLayoutItem.ContainsKey(sViewName))
@@ -115,7 +115,7 @@ namespace MibeTo
                 // In the 4 layout the two clips are 400 wide each and the footer starts at 625.
                 Rectangle[] rectangles = new Rectangle[iMultiWindowViews + 2];
 
-                rectangles[iMultiWindowViews - iMultiWindowViews] = new Rectangle(0, 0, 800,25); //header
+                rectangles[0] = new Rectangle(0, 0, 800,25); //header
                 rectangles[1] = new Rectangle(0, 25, 400, 300); //live
                 rectangles[2] = new Rectangle(400, 25, 400, 300); //alarm
 
