@@ -275,7 +275,7 @@ namespace MibeTo
                 // When the source has this fixed kind, the source itself supplies the id and name.
                 // Otherwise the first alarm reference is used, and its name stays empty if
                 // configuration does not know the item.
-                if (kind == new Guid("5135BA21-F1DC-4321-806A-6CE2017343C0"))
+                if (kind == Kind.Camera)
                 {
                     sCameraId = alarm.EventHeader.Source.FQID.ObjectId.ToString();
                     sCameraName = alarm.EventHeader.Source.Name;
