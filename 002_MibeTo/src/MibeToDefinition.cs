@@ -149,8 +149,7 @@ namespace MibeTo
 			
 			if( bLogging )
 			{
-                string logFile = "daltedor.log";
-				m_pLogFile = new LogFile( logFile, iFileSize, iMaxFiles);
+				m_pLogFile = new LogFile( "daltedor.log", iFileSize, iMaxFiles);
 				Global.global.Instance.globalLog(iFileSize, iMaxFiles);
 			}
 			
@@ -635,7 +634,6 @@ namespace MibeTo
         {
             try
             {
-				string	sKey = path;
                 List<Item> collection = parent.GetChildren();
                 if(collection != null)
                 {
@@ -643,13 +641,13 @@ namespace MibeTo
                     {
 						if(item.FQID.Kind == Kind.View && item.FQID.FolderType == VideoOS.Platform.FolderType.No)
 		                {
-							m_mViewList[sKey + "^"] = item;
+							m_mViewList[path + "^"] = item;
 
 							m_mAllViewList.Add(item);
 						}
 						else
 						{
-                        	if(item.HasChildren != HasChildren.No)	 CheckChildren(item, sKey + "^" + item.Name);
+                        	if(item.HasChildren != HasChildren.No)	 CheckChildren(item, path + "^" + item.Name);
 						}
                     }
                 }
