@@ -185,8 +185,7 @@ namespace MibeTo
             {
                 AlarmClientManager alarmClientManager = new AlarmClientManager();
                 IAlarmClient alarmClient = alarmClientManager.GetAlarmClient(EnvironmentManager.Instance.MasterSite.ServerId);
-                Alarm al = null; 
-                al = alarmClient.Get(new Guid(sAlarmId));
+                Alarm al = alarmClient.Get(new Guid(sAlarmId));
                 if (al != null) buildAlarmViewWindow(al);
                 else Trace.WriteLine("ERROR finding Alarm for sAlarmId" + sAlarmId);
             }
@@ -524,8 +523,7 @@ namespace MibeTo
                     data.MultiWindowCommand = "OpenFloatingWindow";
                     data.PlaybackSupportedInFloatingWindow = false;
 
-                    Collection<object> responses = new Collection<object>();
-                    responses = SendMessageOnUiThread
+                    Collection<object> responses = SendMessageOnUiThread
                     (new Message(MessageId.SmartClient.MultiWindowCommand, data));
 
                     // The first response is taken as the FQID of the new floating window. It is
