@@ -47,7 +47,7 @@ namespace MibeTo.Global
             else
                 return;
 
-            m_sFilePath = @global.Instance.m_sPluginPath + @"\logs\";
+            m_sFilePath = global.Instance.m_sPluginPath + @"\logs\";
 
             if (!System.IO.Directory.Exists(m_sFilePath))
                 System.IO.Directory.CreateDirectory(m_sFilePath);
@@ -129,7 +129,7 @@ namespace MibeTo.Global
                     Thread.Sleep(5);
                     checkLogRotate();
                     // Shutting down from this thread closes the log, and the loop ends.
-                    if (@global.b_background_close)
+                    if (global.b_background_close)
                         shutdown();
                     // The whole queue is drained and flushed while the mutex is held, so lines
                     // added meanwhile wait for the next loop.
