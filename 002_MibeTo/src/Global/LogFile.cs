@@ -248,8 +248,7 @@ namespace MibeTo.Global
                 // new one. Count 0 deletes them all.
                 for (int i = 0; i <= (files.Length - Math.Max(iLogFileCount, 1)); i++)
                 {
-                    string sFile = files[i];
-                    System.IO.File.Delete(sFile);
+                    System.IO.File.Delete(files[i]);
                 }
             }
             // With a count of 0 no history copy is made and the current file is simply deleted.
