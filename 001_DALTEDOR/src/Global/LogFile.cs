@@ -238,8 +238,7 @@ namespace DALTEDOR.Global
             {
                 for (int i = 0; i <= (files.Length - Math.Max(iLogFileCount, 1)); i++)
                 {
-                    string sorg = files[i];
-                    File.Delete(sorg);
+                    File.Delete(files[i]);
                 }
             }
 
