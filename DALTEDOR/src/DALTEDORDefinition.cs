@@ -1546,7 +1546,6 @@ namespace DALTEDOR
         {
             try
             {
-                string kind = path;
                 List<Item> children = parent.GetChildren();
                 if (children != null)
                 {
@@ -1558,14 +1557,14 @@ namespace DALTEDOR
                             // Views are keyed by their folder path followed by "^". All views in
                             // the same folder share one key and the last one wins, while
                             // m_mAllViewList keeps every view.
-                            m_mViewList[kind + "^"] = child;
+                            m_mViewList[path + "^"] = child;
                             m_mAllViewList.Add(child);
                         }
                         else
                         {
 
                             if (child.HasChildren != HasChildren.No)
-                                CheckChildren(child, kind + "^" + child.Name);
+                                CheckChildren(child, path + "^" + child.Name);
                         }
 
                     }
